@@ -2,10 +2,9 @@ using dravavio.AppCode;
 using dravavio.Entity;
 using dravavio.Import;
 using dravavio.Massive;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.IO;
-using MigraDoc.Rendering;
-using Syncfusion.JavaScript.Models;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.IO;
+using MigraDocCore.Rendering;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,7 +21,7 @@ using System.Threading;
 using System.IO;
 using OfficeOpenXml;
 
-using PdfSharp.Pdf;
+using PdfSharpCore.Pdf;
 
 namespace dravavio {
     public partial class General : BasePage {
@@ -318,7 +317,7 @@ namespace dravavio {
 //          Save the document...
             DdlWriter.WriteToFile( report, "C:\\Temp\\MigraDoc.mdddl" );
             // The true argument selects Unicode text output.
-            PdfDocumentRenderer pdfRenderer = new PdfDocumentRenderer( true, PdfSharp.Pdf.PdfFontEmbedding.Default );
+            PdfDocumentRenderer pdfRenderer = new PdfDocumentRenderer( true );
             pdfRenderer.Document = report;
 
             pdfRenderer.RenderDocument();

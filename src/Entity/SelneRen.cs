@@ -3,7 +3,6 @@ using System.Data;
 using System.Data.Common;
 using System.Data.OleDb;
 using System.Reflection;
-using dravavio.data;
 using log4net;
 
 namespace dravavio.Entity

@@ -175,7 +175,7 @@ namespace dravavio.Entity
         /// gives 2014-09-01 and "201530" gives 2015-01-01. Null or any other length gives
         /// DateTime.MinValue.
         /// </summary>
-        internal static DateTime CollegeTermToDate(object term)
+        internal static DateTime CollegeTermToDate(this object term)
         {
             DateTime dt = new DateTime();
             if (term != null && term.ToString().Length == 6)
