@@ -367,7 +367,7 @@ namespace dravavio {
         protected void btnInTaaccctNotAnswered_Click( object sender, EventArgs e ) {
             log.Debug( "Entering btnInTaaccctNotAnswered_Click" );
 
-            if ( gvIncumbent.Rows.Count < 1 && GridView1.Rows.Count < 1 && GridView2.Rows.Count < 1 ) {
+            if ( gvNotInTaaccct.Rows.Count < 1 ) {
                 log.Debug( "Nothing selected to print." );
                 return;
             }
@@ -380,7 +380,7 @@ namespace dravavio {
             double[] colWidths = new double[2] { .75, .75 };
             theList.Add( colWidths );
 
-            DataView dataView = ( DataView ) SqlDataSource2.Select( DataSourceSelectArguments.Empty );
+            DataView dataView = ( DataView ) SqlNotInTaaccctDS.Select( DataSourceSelectArguments.Empty );
 
             DataTable dt = dataView.ToTable();
             DataRowCollection drc = dt.Rows;

@@ -1,5 +1,6 @@
 -- Schema of the CaseMana database (SQLite). Columns of tables that the entity code reads with
--- SELECT * stand in the order it reads them by position. Flags are integers 1/0.
+-- SELECT * stand in the order it reads them by position. Flags that the code writes and reads as
+-- 1/0 are integers; those it binds and reads as booleans are BIT.
 CREATE TABLE Applicant (
     ApplicantId TEXT PRIMARY KEY,
     FirstName TEXT,
@@ -71,16 +72,16 @@ CREATE TABLE CaseLog (
 CREATE TABLE EmploymentRetention (
     EmploymentRetentionId INTEGER PRIMARY KEY AUTOINCREMENT,
     ApplicantId TEXT,
-    FirstQuarter INTEGER,
-    SecondQuarter INTEGER,
-    ThirdQuarter INTEGER,
+    FirstQuarter BIT,
+    SecondQuarter BIT,
+    ThirdQuarter BIT,
     Employer TEXT,
     OccupationalCode TEXT,
-    RelatedEmployment INTEGER,
-    CurrentPosition INTEGER,
+    RelatedEmployment BIT,
+    CurrentPosition BIT,
     AdvancedPosition DATETIME,
     HourlySalary REAL,
-    EmploymentVerified INTEGER,
+    EmploymentVerified BIT,
     EmploymentStartDate DATETIME,
     DateModified DATETIME,
     AdvVerifiedCodeId INTEGER

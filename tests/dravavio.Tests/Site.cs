@@ -127,13 +127,29 @@ namespace dravavio.Tests
             foreach (Match m in Regex.Matches(Html, "<select[^>]*name=\"([^\"]+)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
             {
                 Match option = Regex.Match(m.Groups[2].Value, "<option selected=\"selected\" value=\"([^\"]*)\"");
-                if (!option.Success) option = Regex.Match(m.Groups[2].Value, "<option[^>]*value=\"([^\"]*)\"");
-                Fields[WebUtility.HtmlDecode(m.Groups[1].Value)] = option.Success ? WebUtility.HtmlDecode(option.Groups[1].Value) : "";
+                if (!option.Success && !m.Value.Contains("multiple")) option = Regex.Match(m.Groups[2].Value, "<option[^>]*value=\"([^\"]*)\"");
+                if (option.Success) Fields[WebUtility.HtmlDecode(m.Groups[1].Value)] = WebUtility.HtmlDecode(option.Groups[1].Value);
             }
             foreach (Match m in Regex.Matches(Html, "<textarea[^>]*name=\"([^\"]+)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline))
             {
                 Fields[WebUtility.HtmlDecode(m.Groups[1].Value)] = WebUtility.HtmlDecode(m.Groups[2].Value.TrimStart('\r', '\n'));
             }
+        }
+
+        /// <summary>The title of the PDF the page sent, or null when it sent no PDF.</summary>
+        public string PdfTitle()
+        {
+            if (ContentType != "application/pdf") return null;
+            Match m = Regex.Match(System.Text.Encoding.ASCII.GetString(Body), "/Title\\s*<FEFF([0-9A-F]*)>");
+            byte[] utf16 = Enumerable.Range(0, m.Groups[1].Value.Length / 2).Select(i => Convert.ToByte(m.Groups[1].Value.Substring(i * 2, 2), 16)).ToArray();
+            return System.Text.Encoding.BigEndianUnicode.GetString(utf16);
+        }
+
+        /// <summary>The inner HTML of the table whose id ends with the given id.</summary>
+        public string Grid(string id)
+        {
+            Match m = Regex.Match(Html, "<table[^>]*id=\"[^\"]*" + id + "\".*?</table>", RegexOptions.Singleline);
+            return m.Success ? m.Value : "";
         }
 
         private static string Attribute(string tag, string name)
