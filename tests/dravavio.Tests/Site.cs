@@ -93,7 +93,7 @@ namespace dravavio.Tests
         public string Name(string suffix)
         {
             if (Fields.ContainsKey(suffix)) return suffix;
-            Match m = Regex.Match(Html, "[\\w$]*\\$" + Regex.Escape(suffix) + "(?![\\w$])");
+            Match m = Regex.Match(Html, "(?<![\\w$])[\\w$]*\\$" + Regex.Escape(suffix) + "(?![\\w$])");
             return m.Success ? m.Value : suffix;
         }
 
@@ -122,7 +122,7 @@ namespace dravavio.Tests
                 string name = Attribute(tag, "name"), type = Attribute(tag, "type") ?? "text";
                 if (name == null || type == "submit" || type == "button" || type == "image") continue;
                 if ((type == "checkbox" || type == "radio") && !tag.Contains("checked")) continue;
-                Fields[name] = Attribute(tag, "value") ?? "on";
+                Fields[name] = Attribute(tag, "value") ?? (type == "checkbox" ? "on" : "");
             }
             foreach (Match m in Regex.Matches(Html, "<select[^>]*name=\"([^\"]+)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
             {
