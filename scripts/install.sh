@@ -3,4 +3,4 @@
 set -euo pipefail
 export DEBIAN_FRONTEND=noninteractive
 apt-get update
-apt-get install -y mono-complete mono-fastcgi-server4 nginx-light sqlite3 fonts-dejavu-core
+apt-get install -y mono-complete mono-fastcgi-server4 nginx-light sqlite3 fonts-dejavu-core curl

@@ -12,10 +12,10 @@ setsid "$ROOT/scripts/start.sh" > "$LOG" 2>&1 &
 HOST=$!
 trap 'kill -- -$HOST 2>/dev/null' EXIT
 for _ in $(seq 1 120); do
-    curl -s -o /dev/null -m 60 "${DRAVAVIO_URL}AppLog.aspx" && break
+    curl -sf -o /dev/null -m 60 "${DRAVAVIO_URL}AppLog.aspx" && break
     sleep 1
 done
-RUNNER="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
+RUNNER="${NUGET_PACKAGES:-${HOME:-/root}/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 OUT=$(mktemp)
 mono "$RUNNER" "$ROOT/tests/dravavio.Tests/bin/dravavio.Tests.dll" -noshadow -parallel none | tee "$OUT"
 TOTAL=$(grep -o 'Total: [0-9]*' "$OUT" | tail -1 | grep -o '[0-9]*')
