@@ -3,7 +3,6 @@
 // Mono.Data.Sqlite. Only the members the application calls are here; System.Data's own
 // SqlParameter is kept. T-SQL functions that the given SQL uses are registered as SQLite functions.
 using System.Collections;
-using System.Collections.Generic;
 using System.Data.Common;
 using Mono.Data.Sqlite;
 

@@ -148,7 +148,10 @@ namespace dravavio.Tests
         public void InTaaccctNotAnsweredIsListedAndPrinted()
         {
             string id = Site.NewApplicant("Unanswered", "Taaccct");
+            // With the employment lists empty, the print must still go by its own list.
+            Site.Sql("DELETE FROM ApplicantCaseManager");
             var page = new WebForm("General.aspx");
+            Assert.DoesNotContain("lbApplicantId", page.Grid("gvIncumbent"));
             Assert.Contains(id, page.Grid("gvNotInTaaccct"));
 
             page.Click("btnInTaaccctNotAnswered");
