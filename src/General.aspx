@@ -49,7 +49,7 @@
                     </asp:DropDownList>
                 </EditItemTemplate>
             </asp:TemplateField>
-            <asp:BoundField DataField="HourlySalary" HeaderText="Hourly Wage" />
+            <asp:BoundField DataField="HourlySalary" HeaderText="Hourly Wage" ConvertEmptyStringToNull="false" />
             <asp:CommandField ShowEditButton="true" />
         </Columns>
     </asp:GridView>

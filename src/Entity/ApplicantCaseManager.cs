@@ -414,6 +414,7 @@ namespace dravavio.Entity
                 acm.PastDueBillsCalvevan = GetBoolFromReaderValue(reader.GetValue(10));
                 acm.FirstGenStudent =  GetBoolFromReaderValue(reader.GetValue(11));
                 acm.ApplicantRanking = reader.SafeGetString(12);                
+                acm.EducationReportingId = reader.SafeGetInt32(13);
                 acm.NSCCstudent = reader.SafeGetInt32(14);
                 acm.SAT = GetBoolFromReaderValue(reader.GetValue(15));
                 acm.DateModified = reader.SafeGetDateTime(16);

@@ -47,19 +47,20 @@ namespace dravavio.Entity
 		}
 
 		/// <summary>
-		/// Saves the given EmploymentRetention instance. If an instance with the same ApplicantId
-		/// exists in the database then it will be updated. Otherwise the given instance will be inserted into
-		/// the database.
+		/// Saves the given EmploymentRetention instance. A record read from the database is updated
+		/// under its own id; a new one is updated if an instance with the same ApplicantId exists in
+		/// the database. Otherwise the given instance will be inserted into the database.
 		/// </summary>
 		/// <returns>Returns the local EmploymentRetentionId</returns>
 		public static int Save( EmploymentRetention er )
 		{
-			// One record per applicant is kept by looking up the applicant first; two concurrent
-			// saves for a new applicant can both see -1 and both insert.
-			int employmentretentionid = GetIdByApplicantId( er.ApplicantId );
+			// A new record (id 0) is looked up by applicant first; two concurrent saves for a new
+			// applicant can both see -1 and both insert.
+			int employmentretentionid = ( er.EmploymentRetentionId > 0 ) ?
+				er.EmploymentRetentionId : GetIdByApplicantId( er.ApplicantId );
 
-			// Any id above zero means a row exists for this applicant; -1 from a failed or empty
-			// lookup falls through to an insert.
+			// Any id above zero means the row exists; -1 from a failed or empty lookup falls
+			// through to an insert.
 			if ( employmentretentionid > 0 )
 			{
 				//update it

@@ -104,16 +104,25 @@ namespace dravavio.Tests
         [Fact]
         public void EditedIncumbentAndWageAreSaved()
         {
-            string id = ApplicantWithCaseManager(0, 10);
+            string id = ApplicantWithCaseManager(0, 11);
+            Site.Sql("UPDATE ApplicantCaseManager SET EducationReportingId = 4 WHERE ApplicantId = @id", new SqlParameter("@id", id));
+            Site.Sql("INSERT INTO EmploymentRetention (ApplicantId, Employer, HourlySalary, EmploymentStartDate) VALUES (@id, 'Hydro', 12.5, '2018-08-01')", new SqlParameter("@id", id));
             var page = new WebForm("General.aspx");
             int row = Regex.Matches(page.Grid("gvIncumbent"), ">(N\\d+)</a>").Cast<Match>().Select(m => m.Groups[1].Value).ToList().IndexOf(id);
 
             page.Post("gvIncumbent", "Edit$" + row);
             string prefix = page.Name("ddlIncumbent").Replace("$ddlIncumbent", "");
-            page.Post(prefix + "$ctl01", "", prefix + "$ddlIncumbent", "1", prefix + "$ctl00", "16.5");
+            page.Post(prefix + "$ctl01", "", prefix + "$ctl00", "");
+            Assert.Equal(System.Net.HttpStatusCode.OK, page.Status);
+            Assert.Contains(id, page.Grid("gvIncumbent"));
+
+            page.Post("gvIncumbent", "Edit$" + row);
+            page.Post(prefix + "$ctl01", "", prefix + "$ddlIncumbent", "1", prefix + "$ctl00", "16.75");
 
             Assert.Equal("1", Site.Scalar("SELECT Incumbent FROM ApplicantCaseManager WHERE ApplicantId = @id", new SqlParameter("@id", id)));
-            Assert.Equal("16.5", Site.Scalar("SELECT HourlySalary FROM EmploymentRetention WHERE ApplicantId = @id", new SqlParameter("@id", id)));
+            Assert.Equal("4", Site.Scalar("SELECT EducationReportingId FROM ApplicantCaseManager WHERE ApplicantId = @id", new SqlParameter("@id", id)));
+            Assert.Equal("1", Site.Scalar("SELECT COUNT(*) FROM EmploymentRetention WHERE ApplicantId = @id AND Employer = 'Acme' AND HourlySalary = 11", new SqlParameter("@id", id)));
+            Assert.Equal("16.75", Site.Scalar("SELECT HourlySalary FROM EmploymentRetention WHERE ApplicantId = @id AND Employer = 'Hydro'", new SqlParameter("@id", id)));
             Assert.DoesNotContain(id, page.Grid("gvIncumbent"));
         }
 
