@@ -276,7 +276,7 @@
         <asp:Button ID="btnCancelAddAppCertificate" runat="server" Text="Cancel" Visible="false" OnClick="btnCancelAddAppCertificate_Click" />
         <asp:Button ID="btnAddCertificate" runat="server" Text="Add/Edit List of Certificates" OnClick="btnAddCertificate_Click" />
         <asp:Button ID="btnCancelAddCertificate" runat="server" Text="Cancel" Visible="false" OnClick="btnCancelAddAppCertificate_Click" />
-        <asp:GridView ID="gvCertificatesWS" runat="server" DataSourceID="SqlCertificatesWSDS" AutoGenerateColumns="false">
+        <asp:GridView ID="gvCertificatesWS" runat="server" DataSourceID="SqlCertificatesWSDS" AutoGenerateColumns="false" EnableViewState="false">
             <Columns>
                 <asp:BoundField DataField="IAM" HeaderText="IAM" />
                 <asp:BoundField DataField="PLC" HeaderText="PLC" />

@@ -149,9 +149,17 @@ namespace dravavio.Tests
             page.Click("btnAddAppCertificate", "dtpCertificate", "09/10/2016", "ddlCredentialName", nameId);
 
             Assert.Contains("<td>" + name + "</td><td>9/10/2016</td>", page.Grid("gvAppCertificates"));
-            page = Selected(id);
-            page.Click("btnCertificates");
             Assert.Contains("<td>&nbsp;</td><td>2016-07-08</td><td>&nbsp;</td><td>&nbsp;</td><td>" + name + "</td>", page.Grid("gvCertificatesWS"));
+
+            string other = Site.NewApplicant("Other", "Pat");
+            Site.Sql("INSERT INTO ApplicantCredential (ApplicantId, CredentialNameId, DateAttained) VALUES (@id, 3, '2016-04-20')", new SqlParameter("@id", other));
+            page.Click("btnCertificates");
+            page.Click("btnSearchPanel");
+            page.Click("btnSearch", "txtStudentID", other);
+            page.Post("gvParticipant", "Select$0");
+            page.Click("btnCertificates");
+            Assert.Contains("<td>2016-04-20</td>", page.Grid("gvCertificatesWS"));
+            Assert.DoesNotContain("2016-07-08", page.Grid("gvCertificatesWS"));
         }
     }
 }
