@@ -63,7 +63,7 @@
         </asp:FormView>
         <asp:SqlDataSource ID="SqlParticipantDataDS" runat="server" ConnectionString="<%$ ConnectionStrings:CaseManaConnectionString %>"
             ProviderName="<%$ ConnectionStrings:CaseManaConnectionString.ProviderName %>"
-            SelectCommand="SELECT a.ApplicantId, a.FirstName, a.LastName, a.TrainingLocation, a.EnrollmentDate, a.CourseOfStudy, (SELECT YesNoDescription FROM YesNoLookUp WHERE YesNoId = a.InTaaccct) AS InTaaccctDescription, pp.ExitDate, pp.ExitReasonId, er.ExitReasonDescription FROM Applicant a LEFT JOIN ProgramParticipation pp ON pp.ApplicantId = a.ApplicantId LEFT JOIN ExitReasonLookUp er ON er.ExitReasonId = pp.ExitReasonId WHERE a.ApplicantId = @ApplicantId"
+            SelectCommand="SELECT a.ApplicantId, a.FirstName, a.LastName, a.TrainingLocation, a.EnrollmentDate, a.CourseOfStudy, (SELECT YesNoDescription FROM YesNoLookUp WHERE YesNoId = a.InTaaccct) AS InTaaccctDescription, pp.ExitDate, NULLIF(pp.ExitReasonId, 0) AS ExitReasonId, er.ExitReasonDescription FROM Applicant a LEFT JOIN ProgramParticipation pp ON pp.ApplicantId = a.ApplicantId LEFT JOIN ExitReasonLookUp er ON er.ExitReasonId = pp.ExitReasonId WHERE a.ApplicantId = @ApplicantId"
             UpdateCommand="UPDATE Applicant SET DateModified = GETDATE() WHERE ApplicantId = @ApplicantId">
             <SelectParameters>
                 <asp:SessionParameter Name="ApplicantId" SessionField="ApplicantId" />

@@ -73,6 +73,10 @@ namespace dravavio.Tests
 
             Assert.Equal("", page.Text("lblExitDate"));
             Assert.Equal("0", Stored("SELECT IFNULL(ExitDate, ExitReasonId) FROM ProgramParticipation WHERE ApplicantId = @id", id));
+
+            page.Post("EditButton");
+            page.Post("UpdateButton", "", "ExitDateTextBox", "05/06/2016", "ddlExitReason", "2");
+            Assert.Equal("Obtained employment", page.Text("lblExitReason"));
         }
 
         [Fact]
