@@ -177,8 +177,9 @@ namespace dravavio.Entity
         }
 
         /// <summary>
-        /// Only the four free-text fields are passed as parameters. Flags are written as literal 1
-        /// or 0, and DateModified comes from the database server clock, not from the property.
+        /// The free-text fields and the two ids are passed as parameters. Flags are written as
+        /// literal 1 or 0, and DateModified comes from the database server clock, not from the
+        /// property.
         /// </summary>
         private bool Insert()
         {
@@ -186,10 +187,10 @@ namespace dravavio.Entity
             string sql = "INSERT INTO ApplicantCaseManager (CaseManagerId,ApplicantId,ApprovedDisability,AnotherGrantId,EmploymentStatusId,Incumbent";
             sql += ",PriorGPA,TotalCreditHoursCompleted,TAAEligible,PellGrantRecd,PastDueBillsCalvevan,FirstGenStudent,ApplicantRanking,EducationReportingId";
             sql += ",NSCCstudent,SAT,DateModified)";
-            sql += "  VALUES(@CaseManagerId,@ApplicantId," + (this.ApprovedDisability ? "1" : "0") + "," + ((AnotherGrantId != null && AnotherGrantId != "") ? 1 : 0) + ",";
-            sql += ((this.EmploymentStatusId != null && EmploymentStatusId != "") ? 1 : 0) + ",";
-            sql += ((this.Incumbent < 2 ? "1" : "0")) + ",@PriorGPA,";
-            sql += this.TotalCreditHoursCompleted + "," + (TAAEligible ? "1" : "0");
+            sql += "  VALUES(@CaseManagerId,@ApplicantId," + (this.ApprovedDisability ? "1" : "0") + ",@AnotherGrantId,";
+            sql += "@EmploymentStatusId,";
+            sql += this.Incumbent + ",@PriorGPA,";
+            sql += this.TotalCreditHoursCompleted.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + (TAAEligible ? "1" : "0");
             sql += "," + (PellGrantRecd ? "1" : "0") + "," + (PastDueBillsCalvevan ? "1" : "0") + "," + (FirstGenStudent ? "1" : "0") + ",@ApplicantRanking";
             sql += "," + this.EducationReportingId.ToString() + "," + NSCCstudent + "," + (SAT ? "1" : "0") + ",GETDATE())";
             try
@@ -198,6 +199,8 @@ namespace dravavio.Entity
                 int numrows = ExecuteParameterizedNonQuery(sql,
                     new SqlParameter("@CaseManagerId", CaseManagerId ?? ""),
                     new SqlParameter("@ApplicantId", ApplicantId ?? ""),
+                    new SqlParameter("@AnotherGrantId", (AnotherGrantId == null || AnotherGrantId == "") ? (object)DBNull.Value : AnotherGrantId),
+                    new SqlParameter("@EmploymentStatusId", (EmploymentStatusId == null || EmploymentStatusId == "") ? (object)DBNull.Value : EmploymentStatusId),
                     new SqlParameter("@PriorGPA", PriorGPA ?? ""),
                     new SqlParameter("@ApplicantRanking", ApplicantRanking ?? ""));
                 return (numrows == 1);
@@ -215,10 +218,10 @@ namespace dravavio.Entity
             log.Debug("Entering Update ApplicantCaseManager");
             string sql = "UPDATE [ApplicantCaseManager] SET CaseManagerId = @CaseManagerId,ApprovedDisability = " + (ApprovedDisability ? "1" : "0");
             sql += ",AnotherGrantId = @AnotherGrantId,EmploymentStatusId = @EmploymentStatusId,Incumbent = " + Incumbent;
-            sql += ",PriorGPA = @PriorGPA,TotalCreditHoursCompleted = " + TotalCreditHoursCompleted + ",TAAEligible = " + (TAAEligible ? "1" : "0");
+            sql += ",PriorGPA = @PriorGPA,TotalCreditHoursCompleted = " + TotalCreditHoursCompleted.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",TAAEligible = " + (TAAEligible ? "1" : "0");
             sql += ",PellGrantRecd = " + (PellGrantRecd ? "1" : "0") + ",PastDueBillsCalvevan = " + (PastDueBillsCalvevan ? "1" : "0");
             sql += ",FirstGenStudent = " + (FirstGenStudent ? "1" : "0") + ",ApplicantRanking = @ApplicantRanking,EducationReportingId = " + EducationReportingId.ToString();
-            sql += ",SAT = " + (SAT ? "1" : "0") + ",DateModified = GETDATE() ";
+            sql += ",NSCCstudent = " + NSCCstudent + ",SAT = " + (SAT ? "1" : "0") + ",DateModified = GETDATE() ";
             // Every row with this ApplicantId is updated. A count other than 1 makes Update return
             // false even if rows were changed.
             sql += " WHERE ApplicantId = @ApplicantId;";
@@ -294,14 +297,20 @@ namespace dravavio.Entity
             string sql = "SELECT * FROM ApplicantCaseManager WHERE ApplicantId = @ApplicantId;";
             SqlCommand sqlComm = Utility.GetSqlCommand(sql);
             sqlComm.Parameters.AddWithValue("@ApplicantId", appId ?? "");
-            sqlComm.Connection.Open();
-            SqlDataReader reader = sqlComm.ExecuteReader();
-            List<ApplicantCaseManager> acmcoll = BuildCollection(reader);
-            if ((acmcoll != null) && acmcoll.Count > 0)
+            try
             {
-                acm = acmcoll[0];
+                sqlComm.Connection.Open();
+                SqlDataReader reader = sqlComm.ExecuteReader();
+                List<ApplicantCaseManager> acmcoll = BuildCollection(reader);
+                if ((acmcoll != null) && acmcoll.Count > 0)
+                {
+                    acm = acmcoll[0];
+                }
             }
-            Utility.CloseSqlCommand(sqlComm);
+            finally
+            {
+                Utility.CloseSqlCommand(sqlComm);
+            }
             return acm;
         }
 
@@ -598,7 +607,7 @@ namespace dravavio.Entity
 
         /// <summary>
         /// Compares every field except DateModified, so a record that was only re-saved still
-        /// compares equal. Each string comparison calls Equals on the other record's value.
+        /// compares equal. String fields that are null on both records compare equal.
         /// </summary>
         public override bool Equals(object o)
         {
@@ -609,11 +618,11 @@ namespace dravavio.Entity
             else
             {
                 ApplicantCaseManager acm = (ApplicantCaseManager)o;
-                if (!acm.CaseManagerId.Equals(CaseManagerId))
+                if (!string.Equals(acm.CaseManagerId, CaseManagerId))
                 {
                     return false;
                 }
-                else if (!acm.ApplicantId.Equals(ApplicantId))
+                else if (!string.Equals(acm.ApplicantId, ApplicantId))
                 {
                     return false;
                 }
@@ -621,11 +630,11 @@ namespace dravavio.Entity
                 {
                     return false;
                 }
-                else if (!acm.AnotherGrantId.Equals(AnotherGrantId))
+                else if (!string.Equals(acm.AnotherGrantId, AnotherGrantId))
                 {
                     return false;
                 }
-                else if (!acm.EmploymentStatusId.Equals(EmploymentStatusId))
+                else if (!string.Equals(acm.EmploymentStatusId, EmploymentStatusId))
                 {
                     return false;
                 }
@@ -633,7 +642,7 @@ namespace dravavio.Entity
                 {
                     return false;
                 }
-                else if (!acm.PriorGPA.Equals(PriorGPA))
+                else if (!string.Equals(acm.PriorGPA, PriorGPA))
                 {
                     return false;
                 }
@@ -657,7 +666,7 @@ namespace dravavio.Entity
                 {
                     return false;
                 }
-                else if (!acm.ApplicantRanking.Equals(ApplicantRanking))
+                else if (!string.Equals(acm.ApplicantRanking, ApplicantRanking))
                 {
                     return false;
                 }
@@ -682,7 +691,8 @@ namespace dravavio.Entity
 
         public override int GetHashCode()
         {
-            return (int)DateTime.Now.Ticks;
+            // Equal records share an ApplicantId, so they share this hash code.
+            return (ApplicantId ?? "").GetHashCode();
         }
     }
 }

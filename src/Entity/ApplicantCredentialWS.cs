@@ -31,7 +31,7 @@ namespace dravavio.Entity
         internal static ApplicantCredentialWS GetApplicantCredentialByApplicantId(string app)
         {
             ApplicantCredentialWS appCred = new ApplicantCredentialWS();
-            string qryString = "SELECT ApplicantId, DateAttained, CredentialNameId FROM ApplicantCredential WHERE ApplicantId = @app;";
+            string qryString = "SELECT ApplicantId, DateAttained, CredentialNameId, (SELECT CredentialNameDescription FROM CredentialNameLookUp l WHERE l.CredentialNameId = ApplicantCredential.CredentialNameId) FROM ApplicantCredential WHERE ApplicantId = @app;";
             SqlCommand cmd = Utility.GetSqlCommand(qryString);
             cmd.Parameters.AddWithValue("@app", (object)app ?? DBNull.Value);
             cmd.Connection.Open();
@@ -157,7 +157,7 @@ namespace dravavio.Entity
 
         internal static List<ApplicantCredentialWS> GetApplicantCredentials()
         {
-            string qryString = "SELECT ApplicantId, DateAttained, CredentialNameId FROM ApplicantCredential ORDER BY ApplicantId";
+            string qryString = "SELECT ApplicantId, DateAttained, CredentialNameId, (SELECT CredentialNameDescription FROM CredentialNameLookUp l WHERE l.CredentialNameId = ApplicantCredential.CredentialNameId) FROM ApplicantCredential ORDER BY ApplicantId";
             SqlCommand cmd = Utility.GetSqlCommand(qryString);
             cmd.Connection.Open();
             SqlDataReader reader = cmd.ExecuteReader();
@@ -196,28 +196,28 @@ namespace dravavio.Entity
                     }
                     appCred = null;
                     appCred = new ApplicantCredentialWS();
+                    appCred.ApplicantId = reader.SafeGetString(0);
                     first = false;
                     creds = "";
                     prev = reader.SafeGetString(0);
                 }
 
                 DateTime dt = reader.SafeGetDateTime(1, default(DateTime));
-                string cred = reader.SafeGetString(2);
-                // The third column is matched as text, so the fixed credentials are only
-                // recognised when it holds exactly these codes; anything else goes into the joined
-                // list.
-                switch (cred)
+                string cred = reader.SafeGetString(3);
+                // The third column is the credential id: ids 1 to 4 are the fixed credentials, as
+                // in the flattening queries; any other goes into the joined list by its name.
+                switch (reader.SafeGetInt32(2))
                 {
-                    case "IAM":
+                    case 1:
                         appCred.IAM = dt;
                         break;
-                    case "PLC":
+                    case 2:
                         appCred.PLC = dt;
                         break;
-                    case "IE":
+                    case 3:
                         appCred.IE = dt;
                         break;
-                    case "IM":
+                    case 4:
                         appCred.IM = dt;
                         break;
                     default:

@@ -360,8 +360,9 @@ namespace dravavio.Entity
                 // The first seven characters pick the column pair, so CoursesId must be at least
                 // seven characters long or Substring throws and stops the rest of the pass. For
                 // example, "IND120-01" gives "IND120-". The trailing dash in the case labels keeps
-                // "CIS195-" apart from "CIS195a".
-                coursePrefix = at.CoursesId.Substring(0, 7);
+                // "CIS195-" apart from "CIS195a". The CPT codes are one character shorter, so
+                // "CPT3-01" gives "CPT3-".
+                coursePrefix = at.CoursesId.Substring(0, at.CoursesId.StartsWith("CPT") ? 5 : 7);
                 switch (coursePrefix)
                 {
                     case "CIS195-":
@@ -588,8 +589,8 @@ namespace dravavio.Entity
                 ptc.ApplicantId = reader.SafeGetString(0);
                 ptc.FirstName = reader.SafeGetString(1);
                 ptc.LastName = reader.SafeGetString(2);
-                ptc.TrainingLocation = reader.SafeGetString(3);
-                ptc.NSCCstudent = reader.SafeGetString(4);
+                ptc.TrainingLocation = reader.SafeGetString(4);
+                ptc.NSCCstudent = reader.SafeGetString(3);
                 ptc.CIS195TermId = reader.SafeGetString(5);
                 ptc.CIS195GradeId = reader.SafeGetString(6);
                 ptc.CIS195aTermId = reader.SafeGetString(7);

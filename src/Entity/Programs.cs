@@ -132,7 +132,7 @@ namespace dravavio.Entity
         private static Programs GetProgramsFromCalvevanProgramName(String name)
         {
             log.Debug("Entering GetProgramsFromCalvevanProgramName(" + name + ")");
-            string selectStatement = @"SELECT programId, name, calvevanProgramName, isTaaccct FROM Programs WHERE calvevanProgramName = '" + Escape(name) + "'";
+            string selectStatement = @"SELECT programId, ProgramName, calvevanProgramName, isTaaccct FROM Programs WHERE calvevanProgramName = '" + Escape(name) + "'";
             SqlConnection conn = new SqlConnection(connectionString);
             SqlCommand cmd = new SqlCommand(selectStatement, conn);
             SqlDataReader reader = null;

@@ -217,10 +217,10 @@ namespace dravavio.Entity
             line += (this.RetentionStatusId < 1 ? "" : this.RetentionStatusId.ToString()) + ",";
             line += (this.CompletionStatusId < 1 ? "" : this.CompletionStatusId.ToString()) + ",";
             
-            line += (this.Credentials.IAM.Ticks > 0 ?  this.ExitDate.ToShortDateString() : "") + ",";
-            line += (this.Credentials.PLC.Ticks > 0 ?  this.ExitDate.ToShortDateString() : "") + ",";
-            line += (this.Credentials.IE.Ticks > 0 ?   this.ExitDate.ToShortDateString() : "") + ",";
-            line += (this.Credentials.IM.Ticks > 0 ?   this.ExitDate.ToShortDateString() : "") + ",";
+            line += (this.Credentials.IAM.Ticks > 0 ?  this.Credentials.IAM.ToShortDateString() : "") + ",";
+            line += (this.Credentials.PLC.Ticks > 0 ?  this.Credentials.PLC.ToShortDateString() : "") + ",";
+            line += (this.Credentials.IE.Ticks > 0 ?   this.Credentials.IE.ToShortDateString() : "") + ",";
+            line += (this.Credentials.IM.Ticks > 0 ?   this.Credentials.IM.ToShortDateString() : "") + ",";
             line += this.Credentials.Credentials + ",";
             
             line += (this.CareerCoachAccess ? "Yes" : "No") + ",";

@@ -1056,10 +1056,9 @@ namespace dravavio.Entity
                         wsr.UniqueIdentifier = app.ApplicantId.Substring(3);
                         wsr.EnrollmentDate = app.EnrollmentDate.ToString("M/d/yyyy");
                         wsr.Campus = app.TrainingLocation;
-                        // Age in years at endDate, rounded to a whole number. For example, 10,000
-                        // days becomes (10000+1)/365.25 = 27.38, which prints "27". "F0" rounds
-                        // rather than truncates, so 27.6 prints "28".
-                        wsr.Age = (((endDate - app.DateOfBirth).TotalDays+1) / 365.25).ToString("F0");
+                        // Age in completed years at endDate. For example, 10,000 days becomes
+                        // (10000+1)/365.25 = 27.38, which prints "27", and 27.6 prints "27" too.
+                        wsr.Age = Math.Floor(((endDate - app.DateOfBirth).TotalDays+1) / 365.25).ToString("F0");
 
                         var calvevanGrad = ExecuteScalarWithParameters("SELECT calvevanGrad FROM applicantCourseOfStudy WHERE applicantId = @aid;", new SqlParameter("@aid", app.ApplicantId));
                         // A program is flagged as associate level when the calvevanGrad value
@@ -1107,13 +1106,13 @@ namespace dravavio.Entity
         {
 
             string aid;
-            // Ids whose suffix begins with "0" are looked up with a substring match against
-            // ApplicantId, and the first match returned is used. All other ids are rebuilt by
+            // Ids whose suffix begins with "0" are looked up as the last six characters of a
+            // nine-character ApplicantId. All other ids are rebuilt by
             // prefixing "N00". If nothing is found, aid becomes empty, and the later lookups run
             // with an empty id. This same block is repeated in every Add*ToReport method.
             if (wsr.UniqueIdentifier.StartsWith("0"))
             {
-                var tempaid = ExecuteScalarWithParameters("SELECT ApplicantId FROM Applicant WHERE ApplicantId LIKE '%' + @uid + '%'", new SqlParameter("@uid", wsr.UniqueIdentifier));
+                var tempaid = ExecuteScalarWithParameters("SELECT ApplicantId FROM Applicant WHERE ApplicantId LIKE '___' + @uid", new SqlParameter("@uid", wsr.UniqueIdentifier));
                 aid = (tempaid == null) ? "" : tempaid.ToString();
             }
             else
@@ -1135,7 +1134,7 @@ namespace dravavio.Entity
             string aid;
             if (wsr.UniqueIdentifier.StartsWith("0"))
             {
-                var tempaid = ExecuteScalarWithParameters("SELECT ApplicantId FROM Applicant WHERE ApplicantId LIKE '%' + @uid + '%'", new SqlParameter("@uid", wsr.UniqueIdentifier));
+                var tempaid = ExecuteScalarWithParameters("SELECT ApplicantId FROM Applicant WHERE ApplicantId LIKE '___' + @uid", new SqlParameter("@uid", wsr.UniqueIdentifier));
                 aid = (tempaid == null) ? "" : tempaid.ToString();
             }
             else
@@ -1167,7 +1166,7 @@ namespace dravavio.Entity
             string aid;
             if (wsr.UniqueIdentifier.StartsWith("0"))
             {
-                var tempaid = ExecuteScalarWithParameters("SELECT ApplicantId FROM Applicant WHERE ApplicantId LIKE '%' + @uid + '%'", new SqlParameter("@uid", wsr.UniqueIdentifier));
+                var tempaid = ExecuteScalarWithParameters("SELECT ApplicantId FROM Applicant WHERE ApplicantId LIKE '___' + @uid", new SqlParameter("@uid", wsr.UniqueIdentifier));
                 aid = (tempaid == null) ? "" : tempaid.ToString();
             }
             else
@@ -1200,7 +1199,7 @@ namespace dravavio.Entity
             string aid;
             if (wsr.UniqueIdentifier.StartsWith("0"))
             {
-                var tempaid = ExecuteScalarWithParameters("SELECT ApplicantId FROM Applicant WHERE ApplicantId LIKE '%' + @uid + '%'", new SqlParameter("@uid", wsr.UniqueIdentifier));
+                var tempaid = ExecuteScalarWithParameters("SELECT ApplicantId FROM Applicant WHERE ApplicantId LIKE '___' + @uid", new SqlParameter("@uid", wsr.UniqueIdentifier));
                 aid = (tempaid == null) ? "" : tempaid.ToString();
             }
             else
@@ -1254,11 +1253,11 @@ namespace dravavio.Entity
                             }
                             else if (d3.CompareTo(d2) < 0)
                             {
-                                wsr.WageDuringProgram = wage.ToString("F2");
+                                wsr.WageAfterProgram = wage.ToString("F2");
                             }
                             else
                             {
-                                wsr.WageAfterProgram = wage.ToString("F2");
+                                wsr.WageDuringProgram = wage.ToString("F2");
                             }
                         }
                     }
@@ -1283,7 +1282,7 @@ namespace dravavio.Entity
             string aid;
             if (wsr.UniqueIdentifier.StartsWith("0"))
             {
-                var tempaid = ExecuteScalarWithParameters("SELECT ApplicantId FROM Applicant WHERE ApplicantId LIKE '%' + @uid + '%'", new SqlParameter("@uid", wsr.UniqueIdentifier));
+                var tempaid = ExecuteScalarWithParameters("SELECT ApplicantId FROM Applicant WHERE ApplicantId LIKE '___' + @uid", new SqlParameter("@uid", wsr.UniqueIdentifier));
                 aid = (tempaid == null) ? "" : tempaid.ToString();
             }
             else
@@ -1329,7 +1328,7 @@ namespace dravavio.Entity
             string aid;
             if (wsr.UniqueIdentifier.StartsWith("0"))
             {
-                var tempaid = ExecuteScalarWithParameters("SELECT ApplicantId FROM Applicant WHERE ApplicantId LIKE '%' + @uid + '%'", new SqlParameter("@uid", wsr.UniqueIdentifier));
+                var tempaid = ExecuteScalarWithParameters("SELECT ApplicantId FROM Applicant WHERE ApplicantId LIKE '___' + @uid", new SqlParameter("@uid", wsr.UniqueIdentifier));
                 aid = (tempaid == null) ? "" : tempaid.ToString();
             }
             else
@@ -1353,10 +1352,14 @@ namespace dravavio.Entity
                 tx.TermId = ApplicantTranscript.GetTermFromTermId(tx.TermId);
 
                // Courses not listed here still count toward credits and GPA below. If a course
-               // appears more than once, the last transcript row wins. There is no case for
-               // CIS195a, so those fields are never set here.
-               switch (cclt.Course)
+               // appears more than once, the last transcript row wins. CIS195a is told apart from
+               // CIS195 by its seventh character.
+               switch (tx.CoursesId.StartsWith("CIS195a") ? "CIS195a" : cclt.Course)
                 {
+                    case "CIS195a":
+                        wsr.CIS195aTerm = tx.TermId;
+                        wsr.CIS195aGrade = cglt.GradeDescription;
+                        break;
                     case "CIS195":
                         wsr.CIS195Term = tx.TermId;
                         wsr.CIS195Grade = cglt.GradeDescription;
@@ -1459,7 +1462,7 @@ namespace dravavio.Entity
             string aid;
             if (wsr.UniqueIdentifier.StartsWith("0"))
             {
-                var tempaid = ExecuteScalarWithParameters("SELECT ApplicantId FROM Applicant WHERE ApplicantId LIKE '%' + @uid + '%'", new SqlParameter("@uid", wsr.UniqueIdentifier));
+                var tempaid = ExecuteScalarWithParameters("SELECT ApplicantId FROM Applicant WHERE ApplicantId LIKE '___' + @uid", new SqlParameter("@uid", wsr.UniqueIdentifier));
                 aid = (tempaid == null) ? "" : tempaid.ToString();
             }
             else

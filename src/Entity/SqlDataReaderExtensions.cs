@@ -74,9 +74,9 @@ namespace dravavio.Entity
                         string[] split2 = sdtSplit[1].Split(':');
                         if (Int32.TryParse(split2[0], out hour) && Int32.TryParse(split2[1], out minute) && Int32.TryParse(split2[2], out second))
                         {
-                            // 12 becomes 0 first, so 12 AM gives hour 0 and 12 PM gives 0 + 12 =
-                            // 12.
-                            if (hour == 12)
+                            // With an AM/PM marker 12 becomes 0 first, so 12 AM gives hour 0 and
+                            // 12 PM gives 0 + 12 = 12; a 24-hour 12:30 stays 12.
+                            if (hour == 12 && sdtSplit.Length > 2)
                             {
                                 hour = 0;
                             }

@@ -98,10 +98,9 @@ namespace dravavio.Entity
             // each call.
             SqlConnection conn = new SqlConnection(connectionString);
             SqlCommand cmd = new SqlCommand(query, conn);
-            // On a thrown error the boxed 0 is returned unchanged. When the query finds no rows,
-            // ExecuteScalar gives null. When the first cell is SQL NULL, it gives DBNull.Value,
-            // and its ToString() is an empty string.
-            object numAffected = 0;
+            // On a thrown error null is returned, as when the query finds no rows. When the first
+            // cell is SQL NULL, it gives DBNull.Value, and its ToString() is an empty string.
+            object numAffected = null;
 
             if (parameters != null)
             {
@@ -137,9 +136,8 @@ namespace dravavio.Entity
             int numAffected;
             object scalarValue = ExecuteScalar(query);
 
-            // Because of the error value above, a failed query yields 0 here, not -1. A null or a
-            // non-numeric cell yields -1. A NULL cell also yields -1, since its empty string does
-            // not parse.
+            // A failed query, a null or a non-numeric cell yields -1. A NULL cell also yields -1,
+            // since its empty string does not parse.
             if (scalarValue == null || !int.TryParse(scalarValue.ToString(), out numAffected))
             {
                 numAffected = -1; // less than 0 == error;
@@ -158,8 +156,7 @@ namespace dravavio.Entity
             string retVal;
             object scalarValue = ExecuteScalar(query);
 
-            // No row gives an empty string, but a failed query gives "0" from ExecuteScalar's
-            // default.
+            // No row and a failed query give an empty string.
             if (scalarValue == null)
             {
                 retVal = "";
@@ -181,9 +178,8 @@ namespace dravavio.Entity
         {
             string bit = ExecuteScalarString(query);
 
-            // Any value other than the exact text "1" returns false, including "True", an error,
-            // or no row.
-            return (bit.Equals("1"));
+            // Only "1" or a bit column's "True" returns true; an error or no row returns false.
+            return (bit.Equals("1") || bit.Equals("True"));
         }
 
         /// <summary>
@@ -251,7 +247,7 @@ namespace dravavio.Entity
                 }
 
                 // Removes the trailing ", " before the line ending. With no columns the string is
-                // empty, Substring throws, and the catch returns what was built so far.
+                // empty, Substring throws, and the catch passes the error on.
                 csv_output = csv_output.Substring(0, csv_output.Length - 2) + LINE_FEED + DELIMITER;
                 while (sqlReader.Read())
                 {
@@ -267,8 +263,9 @@ namespace dravavio.Entity
             }
             catch (Exception ex)
             {
-                // On failure the partial CSV built so far is still returned, not an error value.
+                // On failure the error is passed on, so no partial CSV is returned.
                 log.Error("SQL Data Reader Error", ex);
+                throw;
             }
             finally
             {
@@ -372,6 +369,7 @@ namespace dravavio.Entity
                 response.SuppressContent = true;
                 HttpContext.Current.ApplicationInstance.CompleteRequest();
             }
+            pck.Dispose();
         }
     }
 }

@@ -440,8 +440,8 @@ namespace dravavio.Entity
 
         /// <summary>
         /// Compares this record with newVsi and returns how many fields qualified, or -1 for a null
-        /// or different applicant. Race and gender are only counted. County is copied into this.
-        /// Language is copied from this into newVsi.
+        /// or different applicant. Race and gender are copied into this when it has none. County
+        /// and language are copied into this.
         /// </summary>
         public int Merge(VSI newVsi)
         {
@@ -455,13 +455,15 @@ namespace dravavio.Entity
             {
                 try
                 {
-                    // Counts only when the current value is 0 and the incoming value is positive.
+                    // Copied only when the current value is 0 and the incoming value is positive.
                     if (this.RaceCodeId == 0 && newVsi.RaceCodeId > 0)
                     {
+                        this.RaceCodeId = newVsi.RaceCodeId;
                         updateCount++;
                     }
                     if (this.GenderId == 0 && newVsi.GenderId > 0)
                     {
+                        this.GenderId = newVsi.GenderId;
                         updateCount++;
                     }
                     // A nonzero incoming county overwrites this record's county.
@@ -470,11 +472,10 @@ namespace dravavio.Entity
                         this.CountyId = newVsi.CountyId;
                         updateCount++;
                     }
-                    // The direction is reversed here: a nonzero language on this record is written
-                    // into newVsi.
-                    if (this.LanguageId != 0 && newVsi.LanguageId != this.LanguageId)
+                    // A nonzero incoming language overwrites this record's language.
+                    if (newVsi.LanguageId != 0 && newVsi.LanguageId != this.LanguageId)
                     {
-                        newVsi.LanguageId = this.LanguageId;
+                        this.LanguageId = newVsi.LanguageId;
                         updateCount++;
                     }
                 }

@@ -12,20 +12,26 @@ namespace dravavio.Tests
         public void ApplicantCaseManagerSaveInsertsThenUpdatesTheSameRow()
         {
             string id = Site.NewApplicant("Case", "Manager");
-            var acm = new ApplicantCaseManager { ApplicantId = id, CaseManagerId = "JD", Incumbent = 1, PriorGPA = "3.456789", TAAEligible = true };
+            var acm = new ApplicantCaseManager { ApplicantId = id, CaseManagerId = "JD", Incumbent = 2, PriorGPA = "3.456789", TAAEligible = true, AnotherGrantId = "7", EmploymentStatusId = "3" };
 
             Assert.True(acm.Save());
             ApplicantCaseManager stored = ApplicantCaseManager.GetApplicantCaseManagerByApplicantId(id);
-            Assert.Equal(1, stored.Incumbent);
+            Assert.Equal(2, stored.Incumbent);
             Assert.Equal("3.456", stored.PriorGPA);
             Assert.True(stored.TAAEligible);
+            Assert.Equal("7", stored.AnotherGrantId);
+            Assert.Equal("3", stored.EmploymentStatusId);
 
-            stored.Incumbent = 2;
+            stored.Incumbent = 1;
             stored.TAAEligible = false;
+            stored.NSCCstudent = 2;
             Assert.True(stored.Save());
             stored = ApplicantCaseManager.GetApplicantCaseManagerByApplicantId(id);
-            Assert.Equal(2, stored.Incumbent);
+            Assert.Equal(1, stored.Incumbent);
             Assert.False(stored.TAAEligible);
+            Assert.Equal(2, stored.NSCCstudent);
+            ApplicantCaseManager again = ApplicantCaseManager.GetApplicantCaseManagerByApplicantId(id);
+            Assert.Contains(again, new System.Collections.Generic.HashSet<ApplicantCaseManager> { stored });
             Assert.Equal("1", Site.Scalar("SELECT COUNT(*) FROM ApplicantCaseManager WHERE ApplicantId = @id", new SqlParameter("@id", id)));
         }
 
@@ -67,6 +73,35 @@ namespace dravavio.Tests
             Assert.Equal("", Site.Scalar("SELECT ExitDate FROM ProgramParticipation WHERE ApplicantId = @id", new SqlParameter("@id", id)));
         }
 
+        [Fact]
+        public void CredentialRowsFlattenByCredentialId()
+        {
+            string id = Site.NewApplicant("Credential", "Rows");
+            Site.Sql("INSERT INTO ApplicantCredential (ApplicantId, DateAttained, CredentialNameId) VALUES (@id, '2016-03-15', 1), (@id, '2016-04-20', 3)", new SqlParameter("@id", id));
+
+            ApplicantCredentialWS creds = ApplicantCredentialWS.GetApplicantCredentialByApplicantId(id);
+            Assert.Equal(id, creds.ApplicantId);
+            Assert.Equal(new DateTime(2016, 3, 15), creds.IAM);
+            Assert.Equal(new DateTime(2016, 4, 20), creds.IE);
+        }
+
+        [Fact]
+        public void VsiMergeTakesTheIncomingValues()
+        {
+            var stored = new VSI { ApplicantID = "N1", LanguageId = 3 };
+            Assert.Equal(3, stored.Merge(new VSI { ApplicantID = "N1", RaceCodeId = 2, GenderId = 1, LanguageId = 5 }));
+            Assert.Equal(2, stored.RaceCodeId);
+            Assert.Equal(1, stored.GenderId);
+            Assert.Equal(5, stored.LanguageId);
+        }
+
+        [Fact]
+        public void FailedQueriesAreNotTakenForResults()
+        {
+            Assert.Equal(-1, Utility.ExecuteScalarInt32("SELECT COUNT(*) FROM NoSuchTable"));
+            Assert.ThrowsAny<Exception>(() => Utility.FormatTableToCsv("NoSuchTable"));
+        }
+
         private static IDataReader Row(object value)
         {
             var table = new DataTable();
@@ -80,6 +115,7 @@ namespace dravavio.Tests
         [Theory]
         [InlineData("3/7/2015 1:05:00 PM", "2015-03-07 13:05:00")]
         [InlineData("3/7/2015 12:30:00 AM", "2015-03-07 00:30:00")]
+        [InlineData("3/7/2015 12:30:00", "2015-03-07 12:30:00")]
         [InlineData("3/7/2015", "2015-03-07 00:00:00")]
         [InlineData("2015-03-07", "0001-01-01 00:00:00")]
         [InlineData("x/7/2015", "1999-01-01 00:00:00")]
