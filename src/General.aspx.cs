@@ -175,6 +175,9 @@ namespace dravavio {
             }
             catch ( Exception ex ) {
                 log.Error( ex.Message, ex );
+                lblRecords.Visible = false;
+                lblNoRecords.Text = "The table could not be read.";
+                lblNoRecords.Visible = true;
             }
         }
 
@@ -193,26 +196,26 @@ namespace dravavio {
             var oldSalary    = e.OldValues["HourlySalary"];
             var newSalary    = e.NewValues["HourlySalary"];
 
-            // The values are boxed objects, so their text is compared instead.
-            if ( !oldIncumbent.ToString().Equals( newIncumbent.ToString() ) ) {
+            // The values are boxed objects, so their text is compared instead; null reads as "".
+            if ( !Convert.ToString( oldIncumbent ).Equals( Convert.ToString( newIncumbent ) ) ) {
                 ApplicantCaseManager acm = ApplicantCaseManager.GetApplicantCaseManagerByApplicantId( appId );
 
                 int incumbent;
                 // A value that does not parse as an integer is not saved, and no error is
                 // reported.
-                if ( int.TryParse( newIncumbent.ToString(), out incumbent ) ) {
+                if ( int.TryParse( Convert.ToString( newIncumbent ), out incumbent ) ) {
                     acm.Incumbent = incumbent;
                     acm.Save();
                 }
             }
 
-            if ( oldSalary != newSalary ) {
+            if ( !Convert.ToString( oldSalary ).Equals( Convert.ToString( newSalary ) ) ) {
                 List<EmploymentRetention> listEre = EmploymentRetention.GetEmploymentRetentionByApplicantId( appId, DateTime.Now );
                 if ( listEre != null ) {
                     // The last element of the returned list is the one updated.
                     EmploymentRetention ere = listEre[listEre.Count - 1];
                     double salary;
-                    if ( double.TryParse( newSalary.ToString(), out salary ) ) {
+                    if ( double.TryParse( Convert.ToString( newSalary ), out salary ) ) {
                         ere.HourlySalary = salary;
                         ere.Save();
                     }

@@ -164,6 +164,7 @@
         </asp:Panel>
         <asp:Button ID="btnAddWorkHistory" runat="server" Text="Add New Work History" OnClick="btnAddWorkHistory_Click" />
         <asp:Button ID="btnCancelAddWorkHistory" runat="server" Text="Cancel" Visible="false" OnClick="btnCancelAddWorkHistory_Click" />
+        <asp:Label ID="lblWorkHistoryError" runat="server" ForeColor="Red" EnableViewState="false" />
     </asp:Panel>
 
     <asp:Panel ID="pnlCaseNotes" runat="server" Visible="false">

@@ -58,6 +58,7 @@ namespace dravavio.Searches
         protected SqlDataSource SqlAdvVerifiedCodeDS;
         protected Button btnAddWorkHistory;
         protected Button btnCancelAddWorkHistory;
+        protected Label lblWorkHistoryError;
         protected Panel pnlCaseNotes;
         protected Panel pnlAddCaseNotes;
         protected Label Label3;
@@ -598,6 +599,9 @@ namespace dravavio.Searches
                 catch (Exception ex)
                 {
                     log.Error("Error adding new work history ", ex);
+                    // The form stays open with what was entered, so it can be corrected.
+                    lblWorkHistoryError.Text = "The work history could not be saved. Check the values entered.";
+                    return;
                 }
                 btnCancelAddWorkHistory_Click(sender, e);
             }

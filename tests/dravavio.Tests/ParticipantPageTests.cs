@@ -105,6 +105,9 @@ namespace dravavio.Tests
             var page = Selected(out id);
             page.Click("btnWorkHistory");
             page.Click("btnAddWorkHistory");
+            page.Click("btnAddWorkHistory", "txtEmployer", "Widget Co", "txtHourlySalary", "$18.50");
+            Assert.Contains("The work history could not be saved.", page.Html);
+            Assert.Equal("Widget Co", page.Fields[page.Name("txtEmployer")]);
 
             page.Click("btnAddWorkHistory", "txtEmployer", "Widget Co", "cbx2ndQtr", "on", "txtHourlySalary", "18.5", "dtpEmploymentStart", "02/03/2017", "ddlAdvVerifiedCode", "1");
             Assert.Contains("Widget Co", page.Grid("gvEmploymentRetention"));
