@@ -36,9 +36,11 @@ namespace dravavio.Import {
             /// Reads a row of data from a CSV file
             /// </summary>
             public bool ReadRow( CsvRow row ) {
-                // ReadLine returns null at end of stream. An empty line also returns false, so a
-                // blank line stops the reading loop just as end of file does.
+                // ReadLine returns null at end of stream. Blank lines are skipped, so only the end
+                // of the file stops the reading loop.
                 row.LineText = ReadLine();
+                while ( row.LineText == "" )
+                    row.LineText = ReadLine();
                 if ( String.IsNullOrEmpty( row.LineText ) )
                     return false;
 

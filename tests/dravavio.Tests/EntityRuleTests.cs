@@ -102,6 +102,18 @@ namespace dravavio.Tests
             Assert.ThrowsAny<Exception>(() => Utility.FormatTableToCsv("NoSuchTable"));
         }
 
+        [Fact]
+        public void CsvReaderReadsPastABlankLine()
+        {
+            var reader = new dravavio.Import.ReadWriteCSV.CsvFileReader(new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes("a,\"b\"\"c\"\n\nd,e\n")));
+            var row = new dravavio.Import.ReadWriteCSV.CsvRow();
+            Assert.True(reader.ReadRow(row));
+            Assert.Equal(new[] { "a", "b\"c" }, row);
+            Assert.True(reader.ReadRow(row));
+            Assert.Equal(new[] { "d", "e" }, row);
+            Assert.False(reader.ReadRow(row));
+        }
+
         private static IDataReader Row(object value)
         {
             var table = new DataTable();
