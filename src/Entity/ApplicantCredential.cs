@@ -64,13 +64,20 @@ namespace dravavio.Entity
             string sqlCommand = @"SELECT ApplicantCredentialId, ApplicantId, DateAttained, CredentialNameId FROM ApplicantCredential;";
 
             SqlCommand command = Utility.GetSqlCommand(sqlCommand);
-            command.Connection.Open();
-            SqlDataReader reader = command.ExecuteReader();
-            // The reader is consumed fully here before the command and its connection are closed.
-            List<ApplicantCredential> collection = BuildCollection(reader);
-            Utility.CloseSqlCommand(command);
+            try
+            {
+                command.Connection.Open();
+                SqlDataReader reader = command.ExecuteReader();
+                // The reader is consumed fully here before the command and its connection are
+                // closed.
+                List<ApplicantCredential> collection = BuildCollection(reader);
 
-            return collection;
+                return collection;
+            }
+            finally
+            {
+                Utility.CloseSqlCommand(command);
+            }
         }
 
         internal static List<ApplicantCredential> GetApplicantCredentialByApplicantId(string appId)
@@ -81,12 +88,18 @@ namespace dravavio.Entity
             // A null id is sent as an empty string rather than DBNull, so it matches only rows
             // whose ApplicantId is empty, not rows where it is NULL.
             command.Parameters.AddWithValue("@ApplicantId", (object)appId ?? "");
-            command.Connection.Open();
-            SqlDataReader reader = command.ExecuteReader();
-            List<ApplicantCredential> collection = BuildCollection(reader);
-            Utility.CloseSqlCommand(command);
+            try
+            {
+                command.Connection.Open();
+                SqlDataReader reader = command.ExecuteReader();
+                List<ApplicantCredential> collection = BuildCollection(reader);
 
-            return collection;
+                return collection;
+            }
+            finally
+            {
+                Utility.CloseSqlCommand(command);
+            }
         }
 
         private static List<ApplicantCredential> BuildCollection(SqlDataReader reader)

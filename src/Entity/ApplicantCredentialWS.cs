@@ -34,16 +34,21 @@ namespace dravavio.Entity
             string qryString = "SELECT ApplicantId, DateAttained, CredentialNameId, (SELECT CredentialNameDescription FROM CredentialNameLookUp l WHERE l.CredentialNameId = ApplicantCredential.CredentialNameId) FROM ApplicantCredential WHERE ApplicantId = @app;";
             SqlCommand cmd = Utility.GetSqlCommand(qryString);
             cmd.Parameters.AddWithValue("@app", (object)app ?? DBNull.Value);
-            cmd.Connection.Open();
-            SqlDataReader reader = cmd.ExecuteReader();
+            try
+            {
+                cmd.Connection.Open();
+                SqlDataReader reader = cmd.ExecuteReader();
 
-            List<ApplicantCredentialWS> appCreds = BuildCollection(reader);
+                List<ApplicantCredentialWS> appCreds = BuildCollection(reader);
 
-            // Only the first built record is returned; the query filters on one applicant, so
-            // BuildCollection yields at most one entry.
-            if (appCreds.Count > 0) appCred = appCreds[0];
-
-            Utility.CloseSqlCommand(cmd);
+                // Only the first built record is returned; the query filters on one applicant, so
+                // BuildCollection yields at most one entry.
+                if (appCreds.Count > 0) appCred = appCreds[0];
+            }
+            finally
+            {
+                Utility.CloseSqlCommand(cmd);
+            }
             return appCred;
         }
 
