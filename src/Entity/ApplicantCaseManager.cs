@@ -187,8 +187,7 @@ namespace dravavio.Entity
             string sql = "INSERT INTO ApplicantCaseManager (CaseManagerId,ApplicantId,ApprovedDisability,AnotherGrantId,EmploymentStatusId,Incumbent";
             sql += ",PriorGPA,TotalCreditHoursCompleted,TAAEligible,PellGrantRecd,PastDueBillsCalvevan,FirstGenStudent,ApplicantRanking,EducationReportingId";
             sql += ",NSCCstudent,SAT,DateModified)";
-            sql += "  VALUES(@CaseManagerId,@ApplicantId," + (this.ApprovedDisability ? "1" : "0") + ",@AnotherGrantId,";
-            sql += "@EmploymentStatusId,";
+            sql += "  VALUES(@CaseManagerId,@ApplicantId," + (this.ApprovedDisability ? "1" : "0") + ",@AnotherGrantId,@EmploymentStatusId,";
             sql += this.Incumbent + ",@PriorGPA,";
             sql += this.TotalCreditHoursCompleted.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + (TAAEligible ? "1" : "0");
             sql += "," + (PellGrantRecd ? "1" : "0") + "," + (PastDueBillsCalvevan ? "1" : "0") + "," + (FirstGenStudent ? "1" : "0") + ",@ApplicantRanking";

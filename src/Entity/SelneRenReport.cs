@@ -1107,9 +1107,9 @@ namespace dravavio.Entity
 
             string aid;
             // Ids whose suffix begins with "0" are looked up as the last six characters of a
-            // nine-character ApplicantId. All other ids are rebuilt by
-            // prefixing "N00". If nothing is found, aid becomes empty, and the later lookups run
-            // with an empty id. This same block is repeated in every Add*ToReport method.
+            // nine-character ApplicantId. All other ids are rebuilt by prefixing "N00". If nothing
+            // is found, aid becomes empty, and the later lookups run with an empty id. This same
+            // block is repeated in every Add*ToReport method.
             if (wsr.UniqueIdentifier.StartsWith("0"))
             {
                 var tempaid = ExecuteScalarWithParameters("SELECT ApplicantId FROM Applicant WHERE ApplicantId LIKE '___' + @uid", new SqlParameter("@uid", wsr.UniqueIdentifier));
