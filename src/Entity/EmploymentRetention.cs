@@ -16,20 +16,20 @@ namespace dravavio.Entity
 		private static string connectionString =
 			System.Configuration.ConfigurationManager.ConnectionStrings["CaseManaConnectionString"].ToString();
 
-		private int	fi;
-        private string	fj;
-        private bool	fk;
-        private bool	fl;
-        private bool	fm;
-        private string	fn;
-        private string	fo;
-        private bool	fp;
-        private bool	fq;
-        private System.DateTime	fr;
-        private double	fs;
-        private bool	ft;
-        private System.DateTime	fu;
-        private System.DateTime	fv;
+		private int	_EmploymentRetentionId;
+        private string	_ApplicantId;
+        private bool	_FirstQuarter;
+        private bool	_SecondQuarter;
+        private bool	_ThirdQuarter;
+        private string	_Employer;
+        private string	_OccupationalCode;
+        private bool	_RelatedEmployment;
+        private bool	_CurrentPosition;
+        private System.DateTime	_AdvancedPosition;
+        private double	_HourlySalary;
+        private bool	_EmploymentVerified;
+        private System.DateTime	_EmploymentStartDate;
+        private System.DateTime	_DateModified;
 			
 		public EmploymentRetention()
 		{}
@@ -352,19 +352,19 @@ namespace dravavio.Entity
 			return erCollection;
 		}
 
-		public int EmploymentRetentionId { set { fi = value; } get { return fi; } }
-		public String ApplicantId { set { fj = value; } get { return fj; } }
-		public bool FirstQuarter { set { fk = value; } get { return fk; } }
-		public bool SecondQuarter { set { fl = value; } get { return fl; } }
-		public bool ThirdQuarter { set { fm = value; } get { return fm; } }
-		public String Employer { set { fn = value; } get { return fn; } }
-		public String OccupationalCode { set { fo = value; } get { return fo; } }
-		public bool RelatedEmployment { set { fp = value; } get { return fp; } }
-		public bool CurrentPosition { set { fq = value; } get { return fq; } }
-        public System.DateTime AdvancedPosition { set { fr = value; } get { return fr; } }
-        public System.Double HourlySalary { set { fs = value; } get { return fs; } }
-        public bool EmploymentVerified { set { ft = value; } get { return ft; } }
-		public System.DateTime EmploymentStartDate { set { fu = value; } get { return fu; } }
-		public System.DateTime DateModified { set { fv = value; } get { return fv; } }
+		public int EmploymentRetentionId { set { _EmploymentRetentionId = value; } get { return _EmploymentRetentionId; } }
+		public String ApplicantId { set { _ApplicantId = value; } get { return _ApplicantId; } }
+		public bool FirstQuarter { set { _FirstQuarter = value; } get { return _FirstQuarter; } }
+		public bool SecondQuarter { set { _SecondQuarter = value; } get { return _SecondQuarter; } }
+		public bool ThirdQuarter { set { _ThirdQuarter = value; } get { return _ThirdQuarter; } }
+		public String Employer { set { _Employer = value; } get { return _Employer; } }
+		public String OccupationalCode { set { _OccupationalCode = value; } get { return _OccupationalCode; } }
+		public bool RelatedEmployment { set { _RelatedEmployment = value; } get { return _RelatedEmployment; } }
+		public bool CurrentPosition { set { _CurrentPosition = value; } get { return _CurrentPosition; } }
+        public System.DateTime AdvancedPosition { set { _AdvancedPosition = value; } get { return _AdvancedPosition; } }
+        public System.Double HourlySalary { set { _HourlySalary = value; } get { return _HourlySalary; } }
+        public bool EmploymentVerified { set { _EmploymentVerified = value; } get { return _EmploymentVerified; } }
+		public System.DateTime EmploymentStartDate { set { _EmploymentStartDate = value; } get { return _EmploymentStartDate; } }
+		public System.DateTime DateModified { set { _DateModified = value; } get { return _DateModified; } }
 	}
 }
