@@ -292,7 +292,7 @@ namespace dravavio.Entity
             int iNewIsInTaaccctVal = isTaaccct ? (int)dravavioEnumerations.YesNo.yes : (int)dravavioEnumerations.YesNo.no;
 
             // Get current isInTaaccct value
-            bool bCurrentTaaccctVal = (appl.InTaaccct == (int)dravavioEnumerations.YesNo.yes) ? true : false;
+            bool bCurrentTaaccctVal = appl.InTaaccct == (int)dravavioEnumerations.YesNo.yes;
 
             if (isTaaccct == bCurrentTaaccctVal)
             {

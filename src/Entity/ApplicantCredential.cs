@@ -87,7 +87,7 @@ namespace dravavio.Entity
             SqlCommand command = Utility.GetSqlCommand(sqlCommand);
             // A null id is sent as an empty string rather than DBNull, so it matches only rows
             // whose ApplicantId is empty, not rows where it is NULL.
-            command.Parameters.AddWithValue("@ApplicantId", (object)appId ?? "");
+            command.Parameters.AddWithValue("@ApplicantId", appId ?? "");
             try
             {
                 command.Connection.Open();

@@ -107,12 +107,12 @@ namespace dravavio.Entity
 			SqlCommand cmd = Utility.GetSqlCommand( sql );
 			// A null ApplicantId is stored as an empty string, so all null-applicant records share
 			// the empty-string key.
-			cmd.Parameters.AddWithValue( "@ApplicantId", (object)ApplicantId ?? "" );
+			cmd.Parameters.AddWithValue( "@ApplicantId", ApplicantId ?? "" );
 			cmd.Parameters.AddWithValue( "@FirstQuarter", FirstQuarter );
 			cmd.Parameters.AddWithValue( "@SecondQuarter", SecondQuarter );
 			cmd.Parameters.AddWithValue( "@ThirdQuarter", ThirdQuarter );
-			cmd.Parameters.AddWithValue( "@Employer", (object)Employer ?? "" );
-			cmd.Parameters.AddWithValue( "@OccupationalCode", (object)OccupationalCode ?? "" );
+			cmd.Parameters.AddWithValue( "@Employer", Employer ?? "" );
+			cmd.Parameters.AddWithValue( "@OccupationalCode", OccupationalCode ?? "" );
 			cmd.Parameters.AddWithValue( "@RelatedEmployment", RelatedEmployment );
 			cmd.Parameters.AddWithValue( "@CurrentPosition", CurrentPosition );
 			cmd.Parameters.AddWithValue( "@AdvancedPosition", advancedposition );
@@ -180,12 +180,12 @@ namespace dravavio.Entity
 				"GETDATE())";
 
 			SqlCommand cmd = Utility.GetSqlCommand( sql );
-			cmd.Parameters.AddWithValue( "@ApplicantId", (object)ApplicantId ?? "" );
+			cmd.Parameters.AddWithValue( "@ApplicantId", ApplicantId ?? "" );
 			cmd.Parameters.AddWithValue( "@FirstQuarter", FirstQuarter );
 			cmd.Parameters.AddWithValue( "@SecondQuarter", SecondQuarter );
 			cmd.Parameters.AddWithValue( "@ThirdQuarter", ThirdQuarter );
-			cmd.Parameters.AddWithValue( "@Employer", (object)Employer ?? "" );
-			cmd.Parameters.AddWithValue( "@OccupationalCode", (object)OccupationalCode ?? "" );
+			cmd.Parameters.AddWithValue( "@Employer", Employer ?? "" );
+			cmd.Parameters.AddWithValue( "@OccupationalCode", OccupationalCode ?? "" );
 			cmd.Parameters.AddWithValue( "@RelatedEmployment", RelatedEmployment );
 			cmd.Parameters.AddWithValue( "@CurrentPosition", CurrentPosition );
 			cmd.Parameters.AddWithValue( "@AdvancedPosition", advancedposition );
@@ -229,7 +229,7 @@ namespace dravavio.Entity
 			try
 			{
 				cmd = Utility.GetSqlCommand( sql );
-				cmd.Parameters.AddWithValue( "@ApplicantId", (object)appId ?? "" );
+				cmd.Parameters.AddWithValue( "@ApplicantId", appId ?? "" );
 				cmd.Connection.Open();
 				object o = cmd.ExecuteScalar();
 				// When no row matches, ExecuteScalar returns null and o.ToString() throws; the
@@ -256,7 +256,7 @@ namespace dravavio.Entity
 			sql += " EmploymentStartDate, DateModified FROM EmploymentRetention WHERE ApplicantId = @ApplicantId;";
 			SqlConnection cnn = new SqlConnection(connectionString);
 			SqlCommand cmd = new SqlCommand(sql, cnn);
-			cmd.Parameters.AddWithValue( "@ApplicantId", (object)ApplicantId ?? "" );
+			cmd.Parameters.AddWithValue( "@ApplicantId", ApplicantId ?? "" );
 			SqlDataReader reader = null;
 			EmploymentRetention employmentretention = new EmploymentRetention();
 

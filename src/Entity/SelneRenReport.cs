@@ -960,13 +960,13 @@ namespace dravavio.Entity
                 // The insert is expected to touch exactly one row. Any other count is only logged,
                 // and the row is not retried.
                 if (numberAffected != 1)
-                    log.Debug(UniqueIdentifier.ToString() + " was not added to the SelneRenReport");
+                    log.Debug(UniqueIdentifier + " was not added to the SelneRenReport");
             }
             catch (Exception exc)
             {
                 // An insert failure is logged and swallowed, so one bad row does not stop the rest
                 // of the report from being saved.
-                log.Error(UniqueIdentifier.ToString() + " was not added to the SelneRenReport", exc);
+                log.Error(UniqueIdentifier + " was not added to the SelneRenReport", exc);
             }
         }
 
@@ -1146,7 +1146,7 @@ namespace dravavio.Entity
             // Fields stay null when there is no manager record; Save then writes them as blank.
             if (!string.IsNullOrWhiteSpace(aid) && manager != null)
             {
-                wsr.FirstGenStudent = (manager.FirstGenStudent == true) ? "Yes" : "No";
+                wsr.FirstGenStudent = manager.FirstGenStudent ? "Yes" : "No";
                 // An Incumbent value below 2 counts as employed, and any other value counts as
                 // unemployed.
                 wsr.EmpStatusAtStart = (manager.Incumbent < 2) ? "Employed" : "Unemployed";

@@ -64,7 +64,7 @@ namespace dravavio.Entity
             {
                 // An existing row is updated, otherwise a new row is inserted. The check and the
                 // write are two separate round trips.
-                if (v.GetApplicantID() == true)
+                if (v.GetApplicantID())
                 {
                     numRowsAffected = v.Update();
                 }
