@@ -100,7 +100,7 @@ namespace dravavio.Entity
             SqlCommand cmd = new SqlCommand(query, conn);
             // On a thrown error null is returned, as when the query finds no rows. When the first
             // cell is SQL NULL, it gives DBNull.Value, and its ToString() is an empty string.
-            object numAffected = null;
+            object scalarValue = null;
 
             if (parameters != null)
             {
@@ -110,7 +110,7 @@ namespace dravavio.Entity
             try
             {
                 conn.Open();
-                numAffected = cmd.ExecuteScalar();
+                scalarValue = cmd.ExecuteScalar();
             }
             catch (Exception ex)
             {
@@ -123,7 +123,7 @@ namespace dravavio.Entity
                 conn.Close();
             }
 
-            return numAffected;
+            return scalarValue;
         }
 
         /// <summary>
@@ -133,17 +133,17 @@ namespace dravavio.Entity
         /// <returns>Integer cast of object</returns>
         public static int ExecuteScalarInt32(string query)
         {
-            int numAffected;
+            int intValue;
             object scalarValue = ExecuteScalar(query);
 
             // A failed query, a null or a non-numeric cell yields -1. A NULL cell also yields -1,
             // since its empty string does not parse.
-            if (scalarValue == null || !int.TryParse(scalarValue.ToString(), out numAffected))
+            if (scalarValue == null || !int.TryParse(scalarValue.ToString(), out intValue))
             {
-                numAffected = -1; // less than 0 == error;
+                intValue = -1; // less than 0 == error;
             }
 
-            return numAffected;
+            return intValue;
         }
 
         /// <summary>
@@ -220,8 +220,8 @@ namespace dravavio.Entity
         {
             // Rows end with the two characters carriage return then line feed, built from these
             // two constants.
-            char DELIMITER = '\n';
-            char LINE_FEED = '\r';
+            char CARRIAGE_RETURN = '\r';
+            char LINE_FEED = '\n';
 
             string csv_output = "";
             // The table name is concatenated straight into the statement, so it must be a valid
@@ -248,7 +248,7 @@ namespace dravavio.Entity
 
                 // Removes the trailing ", " before the line ending. With no columns the string is
                 // empty, Substring throws, and the catch passes the error on.
-                csv_output = csv_output.Substring(0, csv_output.Length - 2) + LINE_FEED + DELIMITER;
+                csv_output = csv_output.Substring(0, csv_output.Length - 2) + CARRIAGE_RETURN + LINE_FEED;
                 while (sqlReader.Read())
                 {
                     for (int i = 0; i < sqlReader.VisibleFieldCount; i++)
@@ -258,7 +258,7 @@ namespace dravavio.Entity
                         csv_output += sqlReader.GetValue(i).ToString() + ", ";
                     }
 
-                    csv_output = csv_output.Substring(0, csv_output.Length - 2) + LINE_FEED + DELIMITER;
+                    csv_output = csv_output.Substring(0, csv_output.Length - 2) + CARRIAGE_RETURN + LINE_FEED;
                 }
             }
             catch (Exception ex)
@@ -328,20 +328,19 @@ namespace dravavio.Entity
         /// <returns>Exports an xlsx file back to the client</returns>
         public static void ExportDataTableToExcel(DataTable dt, string filename)
         {
-            DataTable datatable = dt;
             HttpResponse response = HttpContext.Current.Response;
             OfficeOpenXml.ExcelPackage pck = new OfficeOpenXml.ExcelPackage();
             // The file name is also used as the sheet name, so it must be valid as an Excel
             // worksheet name.
             OfficeOpenXml.ExcelWorksheet ws = pck.Workbook.Worksheets.Add(filename); //Worksheet name
-            int iCol = datatable.Columns.Count;
-            int iRow = datatable.Rows.Count;
+            int iCol = dt.Columns.Count;
+            int iRow = dt.Rows.Count;
 
             // EPPlus cells are 1-based. Row 1 holds the headers, and data row i goes to sheet row
             // i + 1.
             for (int k = 1; k <= iCol; k++)
             {
-                ws.Cells[1, k].Value = datatable.Columns[k - 1].ColumnName;
+                ws.Cells[1, k].Value = dt.Columns[k - 1].ColumnName;
             }
             for (int i = 1; i <= iRow; i++)
             {
@@ -349,7 +348,7 @@ namespace dravavio.Entity
                 {
                     // Values are stored with their .NET type, unlike the CSV export, which turns
                     // everything into stripped strings.
-                    ws.Cells[i + 1, j + 1].Value = datatable.Rows[i - 1][j];
+                    ws.Cells[i + 1, j + 1].Value = dt.Rows[i - 1][j];
                 }
             }
 
