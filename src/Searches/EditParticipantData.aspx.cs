@@ -135,16 +135,15 @@ namespace dravavio.Searches
                 }
                 else
                 {
-                    string id1 = Session["ApplicantId"].ToString();
-                    txtStudentID.Text = id1;
+                    txtStudentID.Text = Session["ApplicantId"].ToString();
                     btnSearch_Click(sender, e);
                 }
-                int id;
-                if (Session["gvParticipantSelectedIndex"] == null || !Int32.TryParse(Session["gvParticipantSelectedIndex"].ToString(), out id))
+                int selectedIndex;
+                if (Session["gvParticipantSelectedIndex"] == null || !Int32.TryParse(Session["gvParticipantSelectedIndex"].ToString(), out selectedIndex))
                 {
-                    id = -1;
+                    selectedIndex = -1;
                 }
-                gvParticipant.SelectedIndex = id;
+                gvParticipant.SelectedIndex = selectedIndex;
             }
         }
 
@@ -484,7 +483,6 @@ namespace dravavio.Searches
                 DataControlFieldCell cell = (DataControlFieldCell)cells[10];
                 if (cell.Controls.Count > 4)
                 {
-                    Label label = (Label)cell.FindControl("lblAdvancedPosition");
                     TextBox textbox = (TextBox)cell.FindControl("txtAdvancedPosition");
                     Syncfusion.JavaScript.Web.DatePicker dtp = (Syncfusion.JavaScript.Web.DatePicker)cell.FindControl("dtpAdvancedPosition");
                     if (dtp != null && textbox != null)
@@ -495,13 +493,10 @@ namespace dravavio.Searches
                 }
                 if (cells[13].Controls.Count > 4)
                 {
-                    Label label = null;
                     TextBox textbox = null;
                     Syncfusion.JavaScript.Web.DatePicker dtp = null;
-                    string type;
                     foreach (object o in cells[13].Controls)
                     {
-                        type = o.GetType().ToString();
                         if (o.GetType().ToString() == "Syncfusion.JavaScript.Web.DatePicker")
                         {
                             dtp = (Syncfusion.JavaScript.Web.DatePicker)o;
@@ -509,10 +504,6 @@ namespace dravavio.Searches
                         else if (o.GetType().ToString() == "System.Web.UI.WebControls.TextBox")
                         {
                             textbox = (TextBox)o;
-                        }
-                        else if (o.GetType().ToString() == "System.Web.UI.WebControls.Label")
-                        {
-                            label = (Label)o;
                         }
                     }
                     if (dtp == null || textbox == null)
@@ -544,7 +535,6 @@ namespace dravavio.Searches
             GridViewRow row = gv.Rows[rowId];
             TableCellCollection cells = row.Cells;
             DataControlFieldCell cell = (DataControlFieldCell)cells[10];
-            string cellName = cell.ContainingField.ToString();
             Syncfusion.JavaScript.Web.DatePicker dtp = (Syncfusion.JavaScript.Web.DatePicker)cell.FindControl("dtpAdvancedPosition");
             if (dtp != null && dtp.Value != null)
             {
@@ -555,12 +545,8 @@ namespace dravavio.Searches
                 SqlEmploymentRetentionDS.UpdateParameters["AdvancedPosition"].DefaultValue = "";
             }
             cell = (DataControlFieldCell)cells[13];
-            string cellName2 = cell.ContainingField.ToString();
-            object o1 = cell.FindControl("dtpEmploymentStartUpd");
-            string type;
             foreach (object o in cells[13].Controls)
             {
-                type = o.GetType().ToString();
                 if (o.GetType().ToString() == "Syncfusion.JavaScript.Web.DatePicker")
                 {
                     dtp = (Syncfusion.JavaScript.Web.DatePicker)o;
@@ -579,7 +565,6 @@ namespace dravavio.Searches
             {
                 SqlEmploymentRetentionDS.UpdateParameters["EmploymentStartDate"].DefaultValue = "";
             }
-            string param = SqlEmploymentRetentionDS.UpdateParameters["EmploymentStartDate"].DefaultValue.ToString();
         }
         protected void btnAddWorkHistory_Click(object sender, EventArgs e)
         {
@@ -692,10 +677,10 @@ namespace dravavio.Searches
             else
             {
                 string name = txtCredentialNameDescription.Text.Replace("'", "''");
-                string not = txtCredentialNotes.Text.Replace("'", "''");
+                string notes = txtCredentialNotes.Text.Replace("'", "''");
                 int typeId = Int32.Parse(ddlCredentialTypeId.SelectedValue);
                 string query = "INSERT INTO CredentialNameLookUp(CredentialNameDescription, CredentialNotes, RowOrder, Active, CredentialTypeId) ";
-                query = query + " VALUES ('" + name + "', '" + not + "', 1000, 1, " + typeId + ");";
+                query = query + " VALUES ('" + name + "', '" + notes + "', 1000, 1, " + typeId + ");";
                 Utility.ExecuteNonQuery(query);
                 gvCertificates.DataBind();
                 ddlCredentialName.DataBind();
