@@ -59,7 +59,7 @@ namespace dravavio {
                 sortCol = "";
                 sortDir = "";
             }
-        }//1.Page_Load
+        }//Page_Load
 
         /// <summary>
         /// Occurs when the page index changes on the browse grid.
@@ -451,7 +451,7 @@ namespace dravavio {
             // up by index.
             string[] titleArray     = new string[dv.Table.Columns.Count];
             double[] titleColWidths = new double[dv.Table.Columns.Count];
-            int index               = default( int );
+            int index               = 0;
 
             // Setup the Column Headings
             foreach ( DataColumn col in dv.Table.Columns ) {
