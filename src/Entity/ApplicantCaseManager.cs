@@ -245,9 +245,9 @@ namespace dravavio.Entity
         private bool IsIdInDatabase()
         {
             string sql = "SELECT COUNT(*) FROM ApplicantCaseManager WHERE ApplicantId = @ApplicantId;";
-            object iscin = ExecuteParameterizedScalar(sql, new SqlParameter("@ApplicantId", ApplicantId ?? ""));
+            object count = ExecuteParameterizedScalar(sql, new SqlParameter("@ApplicantId", ApplicantId ?? ""));
             // The count must be exactly "1" for the row to count as present.
-            return iscin.ToString().Equals("1");
+            return count.ToString().Equals("1");
         }
 
         /// <summary>
@@ -418,7 +418,7 @@ namespace dravavio.Entity
                 dcr = Math.Round(dcr, 1, MidpointRounding.AwayFromZero);
                 acm.TotalCreditHoursCompleted = dcr;
                 acm.TAAEligible = GetBoolFromReaderValue(reader.GetValue(8));
-                acm.PellGrantRecd = GetBoolFromReaderValue(reader.GetValue(9)); ;
+                acm.PellGrantRecd = GetBoolFromReaderValue(reader.GetValue(9));
                 acm.PastDueBillsCalvevan = GetBoolFromReaderValue(reader.GetValue(10));
                 acm.FirstGenStudent =  GetBoolFromReaderValue(reader.GetValue(11));
                 acm.ApplicantRanking = reader.SafeGetString(12);                

@@ -85,18 +85,18 @@ namespace dravavio.Entity
         private int Insert()
         {
             log.Debug("Entering Insert ApplicantCourseOfStudy");
-            String selectStatement = "Query never got built";
+            String sql = "Query never got built";
             try
             {
-                selectStatement = @"INSERT INTO applicantCourseOfStudy (applicantId, courseOfStudy, term, fullOrPartTime, calvevanGrad) ";
-                selectStatement += @" VALUES ('" + Escape(ApplicantId) + @"', '" + Escape(CourseOfStudy) + @"', '" + Escape(Term) + @"', '" + Escape(FullOrPartTime);
-                selectStatement += @"', '" + Escape(CalvevanGrad) + @"')";
-                return Utility.ExecuteNonQuery(selectStatement);
+                sql = @"INSERT INTO applicantCourseOfStudy (applicantId, courseOfStudy, term, fullOrPartTime, calvevanGrad) ";
+                sql += @" VALUES ('" + Escape(ApplicantId) + @"', '" + Escape(CourseOfStudy) + @"', '" + Escape(Term) + @"', '" + Escape(FullOrPartTime);
+                sql += @"', '" + Escape(CalvevanGrad) + @"')";
+                return Utility.ExecuteNonQuery(sql);
             }
             catch (Exception e)
             {
                 log.Error("Error inserting ApplicantCourseOfStudy ", e);
-                log.Error(selectStatement);
+                log.Error(sql);
                 return -1;
             }
         }
@@ -104,19 +104,19 @@ namespace dravavio.Entity
         private int Update()
         {
             log.Debug("Entering Update applicantCourseOfStudy");
-            String selectStatement = "Query never got built";
+            String sql = "Query never got built";
             try
             {
-                selectStatement = @"UPDATE applicantCourseOfStudy SET applicantId = '" + Escape(ApplicantId) + @"', courseOfStudy = '" + Escape(CourseOfStudy);
-                selectStatement += @"', term = '" + Escape(Term) + @"', fullOrPartTime = '" + Escape(FullOrPartTime) + @"', calvevanGrad = '" + Escape(CalvevanGrad);
-                selectStatement += @"' WHERE applicantCourseOfStudyId = '";
-                selectStatement += ApplicantCourseOfStudyId + "'";
-                return Utility.ExecuteNonQuery(selectStatement);
+                sql = @"UPDATE applicantCourseOfStudy SET applicantId = '" + Escape(ApplicantId) + @"', courseOfStudy = '" + Escape(CourseOfStudy);
+                sql += @"', term = '" + Escape(Term) + @"', fullOrPartTime = '" + Escape(FullOrPartTime) + @"', calvevanGrad = '" + Escape(CalvevanGrad);
+                sql += @"' WHERE applicantCourseOfStudyId = '";
+                sql += ApplicantCourseOfStudyId + "'";
+                return Utility.ExecuteNonQuery(sql);
             }
             catch (Exception e)
             {
                 log.Error("Error updating applicantCourseOfStudy ", e);
-                log.Error(selectStatement);
+                log.Error(sql);
                 return -1;
             }
         }
@@ -324,8 +324,6 @@ namespace dravavio.Entity
             {
                 return true;
             }
-
-            ApplicantCourseOfStudy acs = new ApplicantCourseOfStudy();
 
             return false;
         }

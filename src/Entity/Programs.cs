@@ -114,17 +114,17 @@ namespace dravavio.Entity
         private int Insert()
         {
             log.Debug("Entering Insert Programs");
-            String selectStatement = "Query never got built";
+            String sql = "Query never got built";
             try
             {
-                selectStatement = @"INSERT Programs (ProgramName, calvevanProgramName, isTaaccct) ";
-                selectStatement += @" VALUES ('" + Escape(ProgramName) + @"', '" + Escape(CalvevanProgramName) + @"', '" + IsTaaccct + "')";
-                return Utility.ExecuteNonQuery(selectStatement);
+                sql = @"INSERT Programs (ProgramName, calvevanProgramName, isTaaccct) ";
+                sql += @" VALUES ('" + Escape(ProgramName) + @"', '" + Escape(CalvevanProgramName) + @"', '" + IsTaaccct + "')";
+                return Utility.ExecuteNonQuery(sql);
             }
             catch (Exception e)
             {
                 log.Error("Error inserting Programs ", e);
-                log.Error(selectStatement);
+                log.Error(sql);
                 return -1;
             }
         }
