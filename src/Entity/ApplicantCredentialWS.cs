@@ -56,7 +56,7 @@ namespace dravavio.Entity
         /// Same flattened shape, but only counting credentials attained strictly before endDate, so
         /// a credential earned on endDate itself is excluded.
         /// </summary>
-        internal static ApplicantCredentialWS GetApplicantCredentialByApplicantId2(string app, DateTime endDate)
+        internal static ApplicantCredentialWS GetApplicantCredentialByApplicantIdBefore(string app, DateTime endDate)
         {
             ApplicantCredentialWS appCred = new ApplicantCredentialWS();
             // Each UNION branch fills one column and leaves the rest null; the outer MAX per
@@ -92,12 +92,12 @@ namespace dravavio.Entity
             try
             {
                 SqlDataReader reader = cmd.ExecuteReader();
-                List<ApplicantCredentialWS> appCreds = BuildCollection2(reader);
+                List<ApplicantCredentialWS> appCreds = BuildFlattenedCollection(reader);
                 if (appCreds.Count > 0) appCred = appCreds[0];
             }
             catch (Exception ex)
             {
-                log.Error("GetApplicantCredentialByApplicantId2 error ", ex);
+                log.Error("GetApplicantCredentialByApplicantIdBefore error ", ex);
             }
 
             Utility.CloseSqlCommand(cmd);
@@ -109,9 +109,8 @@ namespace dravavio.Entity
         /// Unfiltered by applicant or date: one flattened row per applicant that has any
         /// credential.
         /// </summary>
-        internal static List<ApplicantCredentialWS> GetApplicantCredentialsByApplicantId2(string app)
+        internal static List<ApplicantCredentialWS> GetFlattenedApplicantCredentials(string app)
         {
-            ApplicantCredentialWS appCred = new ApplicantCredentialWS();
             string qryString = "SELECT ApplicantId, MAX(z.IAM) AS IAM, MAX(z.PLC) AS PLC, MAX(z.IEC) AS IEC, MAX(z.IMC) AS IMC, MAX(z.Credentials) AS Credentials FROM ";
             qryString += " (SELECT ApplicantId, DateAttained AS IAM, null AS PLC, null AS IEC, null AS IMC, null AS 'Credentials' FROM ApplicantCredential WHERE CredentialNameId = 1 UNION ";
             qryString += "SELECT ApplicantId, null AS IAM, DateAttained AS PLC, null AS IEC, null AS IMC, null AS 'Credentials' FROM ApplicantCredential WHERE CredentialNameId = 2 UNION ";
@@ -129,7 +128,7 @@ namespace dravavio.Entity
             cmd.Connection.Open();
             SqlDataReader reader = cmd.ExecuteReader();
 
-            List<ApplicantCredentialWS> appCreds = BuildCollection2(reader);
+            List<ApplicantCredentialWS> appCreds = BuildFlattenedCollection(reader);
 
             Utility.CloseSqlCommand(cmd);
             return appCreds;
@@ -139,7 +138,7 @@ namespace dravavio.Entity
         /// Column order must match the SELECT list of the two flattening queries; a null date
         /// becomes DateTime.MinValue.
         /// </summary>
-        private static List<ApplicantCredentialWS> BuildCollection2(SqlDataReader reader)
+        private static List<ApplicantCredentialWS> BuildFlattenedCollection(SqlDataReader reader)
         {
             List<ApplicantCredentialWS> appCreds = new List<ApplicantCredentialWS>();
 
@@ -199,7 +198,6 @@ namespace dravavio.Entity
                             appCred.Credentials = creds.Substring(0, creds.Length - 2);
                         appCreds.Add(appCred);
                     }
-                    appCred = null;
                     appCred = new ApplicantCredentialWS();
                     appCred.ApplicantId = reader.SafeGetString(0);
                     first = false;

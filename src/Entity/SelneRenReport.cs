@@ -1174,7 +1174,7 @@ namespace dravavio.Entity
                 aid = "N00" + wsr.UniqueIdentifier;
             }
 
-            ApplicantCredentialWS credential = ApplicantCredentialWS.GetApplicantCredentialByApplicantId2(aid, endDate);
+            ApplicantCredentialWS credential = ApplicantCredentialWS.GetApplicantCredentialByApplicantIdBefore(aid, endDate);
             // The credential object is dereferenced without a null check. A null ApplicantId on it
             // is treated as "no credential record".
             if (credential.ApplicantId != null)
