@@ -42,11 +42,10 @@ namespace dravavio.Entity
         public static void Save(ApplicantTestScores ats)
         {
             int dbTestScoreId = GetApplicantTestScoresIdByApplicantId(ats.ApplicantId, ats.TermId);
-            int rowsAffected = 0;
             if (ats.ApplicantTestScoresId != 0 && ats.ApplicantTestScoresId == dbTestScoreId)
-                rowsAffected = ats.Update();
+                ats.Update();
             else
-                rowsAffected = ats.Insert();
+                ats.Insert();
         }
 
         private int Insert()
@@ -201,10 +200,9 @@ namespace dravavio.Entity
 
  
         /// <summary>
-        /// Counts differing scores rather than testing equality: 0 means all eight match, 3 means
-        /// three differ.
+        /// Counts the differing scores: 0 means all eight match, 3 means three differ.
         /// </summary>
-        public int ScoresEqual(ApplicantTestScores ats)
+        public int CountScoreDifferences(ApplicantTestScores ats)
         {
             int count = 0;
             count += (this.Com_P_Alg == ats.Com_P_Alg ? 0 : 1);
@@ -240,7 +238,7 @@ namespace dravavio.Entity
             // term.
             foreach (ApplicantTestScores score in dbAts)
             {
-                if (ats.ScoresEqual(score) == 0)
+                if (ats.CountScoreDifferences(score) == 0)
                 {
                     dbTermId = score.TermId;
                     dbTestScoreId = score.ApplicantTestScoresId;
@@ -294,11 +292,7 @@ namespace dravavio.Entity
             string retVal = "null";
             if (num >= 0)
             {
-                int iNum;
-                if (int.TryParse(num.ToString(), out iNum))
-                {
-                    retVal = iNum.ToString();
-                }
+                retVal = num.ToString();
             }
             return retVal;
         }
