@@ -66,14 +66,14 @@ namespace dravavio.Entity
         }
 
         /// <summary>
-        /// GetCaseLogId returns a count of matching notes, not an id. So on insert, the value
-        /// returned is the match count after the insert, normally 1. With a local id, an update
-        /// runs only when no identical note exists, and the method then returns 0.
+        /// The value returned is a count of matching notes, not an id. So on insert, it is the
+        /// match count after the insert, normally 1. With a local id, an update runs only when no
+        /// identical note exists, and the method then returns 0.
         /// </summary>
         public static int Save(CaseLog c)
         {
             // no ID was sent try to find one in serverside
-            int retVal = c.GetCaseLogId();
+            int retVal = c.CountMatchingCaseLogs();
             if (c.CaseLogId > 0)
             {
                 // found a local ID
@@ -94,7 +94,7 @@ namespace dravavio.Entity
                     // exactly 1 is treated as a failure.
                     if (retVal == 1)
                     {
-                        retVal = c.GetCaseLogId();
+                        retVal = c.CountMatchingCaseLogs();
                     }
                     else
                     {
@@ -137,7 +137,7 @@ namespace dravavio.Entity
                 CreateParameter("@caseLogId", this.CaseLogId));
         }
 
-        internal int GetCaseLogId()
+        internal int CountMatchingCaseLogs()
         {
             int retVal;
             string query = "SELECT COUNT(CaseLogId) FROM CaseLog WHERE [ApplicantId] = @applicantId AND [CaseLogNote] = @caseLogNote";
@@ -176,13 +176,7 @@ namespace dravavio.Entity
                 object obj = ExecuteScalar(sql,
                     CreateParameter("@applicantId", applicantId),
                     CreateParameter("@endDate", endDate.ToString("yyyy-MM-dd")));
-                // The second parse repeats the first and gives the same result. The count includes
-                // only notes dated strictly before endDate.
-                if (!int.TryParse(obj.ToString(), out retVal))
-                {
-                    retVal = 0;
-                }
-
+                // The count includes only notes dated strictly before endDate.
                 if (!int.TryParse(obj.ToString(), out retVal))
                 {
                     retVal = 0;
@@ -255,8 +249,8 @@ namespace dravavio.Entity
         }
 
         /// <summary>
-        /// Despite the name, this looks up by user id. CONCAT turns NULL names into empty strings,
-        /// and no match gives "".
+        /// Users are keyed on the coach's initials. CONCAT turns NULL names into empty strings, and
+        /// no match gives "".
         /// </summary>
         internal static string GetCoachByInitials(string cId)
         {
