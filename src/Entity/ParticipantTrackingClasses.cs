@@ -328,12 +328,11 @@ namespace dravavio.Entity
         public static void FillExportFields()
         {
             List<ParticipantTrackingClasses> ptcs;
-            int gnum;
 
             ptcs = GetAllParticipantTrackingClasses();
             foreach (ParticipantTrackingClasses ptc in ptcs)
             {
-                gnum = AddGrades(ptc);
+                AddGrades(ptc);
                 ptc.Save();
             }
 
@@ -581,7 +580,7 @@ namespace dravavio.Entity
         /// </summary>
         static List<ParticipantTrackingClasses> BuildCollection(SqlDataReader reader)
         {
-            List<ParticipantTrackingClasses> PercentComplete = new List<ParticipantTrackingClasses>();
+            List<ParticipantTrackingClasses> ptcs = new List<ParticipantTrackingClasses>();
 
             while (reader.Read())
             {
@@ -629,10 +628,10 @@ namespace dravavio.Entity
                 ptc.CPT3GradeId = reader.SafeGetString(40);
                 ptc.CPT4TermId = reader.SafeGetString(41);
                 ptc.CPT4GradeId = reader.SafeGetString(42);
-                PercentComplete.Add(ptc);
+                ptcs.Add(ptc);
             }
 
-            return PercentComplete;
+            return ptcs;
         }
 
         internal static string ImportAllParticipantTrackingClasses()

@@ -55,8 +55,8 @@ namespace dravavio.Entity
         static string Update(ParticipantTrackingEmployment pte)
         {
             string Id = "";
-            // Incumbent is written as 1 when true and 2 when false, not as 0.
-            string updateString = "UPDATE ApplicantCaseManager SET Incumbent = " + ((pte.Incumbent) ? 1 : 2);
+            // Incumbent is written as yes (1) when true and no (2) when false, not as 0.
+            string updateString = "UPDATE ApplicantCaseManager SET Incumbent = " + (pte.Incumbent ? (int)dravavioEnumerations.YesNo.yes : (int)dravavioEnumerations.YesNo.no);
             // EscapeSqlLiteral doubles single quotes so the id stays inside its literal, e.g.
             // O'Neil becomes O''Neil.
             updateString += " WHERE [ApplicantId] = '" + SqlDataReaderExtensions.EscapeSqlLiteral(pte.ApplicantId) + "';";
@@ -79,7 +79,7 @@ namespace dravavio.Entity
             EmRt.OccupationalCode = pte.OccupationalCode;
             EmRt.HourlySalary = pte.HourlySalary;
             EmRt.EmploymentVerified = pte.EmploymentVerified;
-            int EmploymentRetentionID = EmRt.Save();
+            EmRt.Save();
 
             return Id;
         }

@@ -35,12 +35,12 @@ namespace dravavio.Entity
         /// </summary>
         public static string Save(ParticipantTrackingParticipants ptp)
         {
-            string pteId = GetPtpId(ptp);
-            if (!string.IsNullOrWhiteSpace(pteId))
+            string ptpId = GetPtpId(ptp);
+            if (!string.IsNullOrWhiteSpace(ptpId))
             {
                 ParticipantTrackingParticipants.Update(ptp);
             }
-            return pteId;
+            return ptpId;
         }
 
         static string Update(ParticipantTrackingParticipants ptp)
@@ -66,11 +66,11 @@ namespace dravavio.Entity
             return Id;
         }
 
-        static string GetPtpId(ParticipantTrackingParticipants pte)
+        static string GetPtpId(ParticipantTrackingParticipants ptp)
         {
             string Id = "";
             string query = "SELECT [ApplicantId] FROM [Applicant] WHERE [ApplicantId] = '";
-            query += SqlDataReaderExtensions.EscapeSqlLiteral(pte.ApplicantId) + "';";
+            query += SqlDataReaderExtensions.EscapeSqlLiteral(ptp.ApplicantId) + "';";
             object ApplicantIdDb = Utility.ExecuteScalar(query);
             if (ApplicantIdDb != null)
             {
