@@ -24,7 +24,7 @@ namespace dravavio.Entity
 
         #endregion
 
-        #region Propeties
+        #region Properties
         public int AppStatusId
         {
             get { return _AppStatusId; }
@@ -136,7 +136,7 @@ namespace dravavio.Entity
         {
             int Id;
             string SQL =
-            "SELECT " + "AppStatusId" + " FROM " + "ProgramParticipation" + " WHERE " + "ApplicantId" + " = @ApplicantId;";
+            "SELECT AppStatusId FROM ProgramParticipation WHERE ApplicantId = @ApplicantId;";
             SqlCommand FindIdCommand = Utility.GetSqlCommand(SQL);
             FindIdCommand.Parameters.AddWithValue("@ApplicantId", ApplicantId ?? "");
             try
@@ -172,7 +172,7 @@ namespace dravavio.Entity
             var SQLString = "SELECT AppStatusId, ApplicantId, ExitReasonId, ExitDate FROM ProgramParticipation ";
             // The comparison is strict and uses only the date part, so an exit on endDate itself
             // is excluded; with endDate 2020-03-05 14:00, a row dated 2020-03-05 is not returned.
-            SQLString += " WHERE " + "ApplicantId" + " = @ApplicantId AND ExitDate < '" + endDate.ToString("yyyy-MM-dd") + "'";
+            SQLString += " WHERE ApplicantId = @ApplicantId AND ExitDate < '" + endDate.ToString("yyyy-MM-dd") + "'";
             // Newest first, so the single Read below takes the latest exit before endDate.
             SQLString += " ORDER BY ExitDate DESC";
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
-using dravavio.Entity;
 using log4net;
 using System.Reflection;
 
@@ -1003,9 +1002,9 @@ namespace dravavio.Entity
         internal static List<SelneRenReport> GenerateWSReport(DateTime endDate)
         {
             List<SelneRenReport> lstSelneRenReport = null;
-            // TRUNCATE reports -1 rows affected through ExecuteNonQuery, so this flag is normally
+            // TRUNCATE reports -1 rows affected through ExecuteNonQuery, so the result is normally
             // false even on success. It is not consulted.
-            bool isCleared = ClearSelneRenReportTable();
+            ClearSelneRenReportTable();
             lstSelneRenReport = AddParticipantsToReport(endDate);
 
             foreach (SelneRenReport wsr in lstSelneRenReport)
@@ -1072,8 +1071,6 @@ namespace dravavio.Entity
                             wsr.ProgramOfStudy = app.CourseOfStudy;
                         }
 
-                        // Repeats the assignment made above with the same value.
-                        wsr.EnrollmentDate= app.EnrollmentDate.ToString("M/d/yyyy");
                         DateTime dt = app.FirstTerm.CollegeTermToDate();
                         // An unset or unparseable first term yields the default date, which is
                         // written as blank.
@@ -1219,7 +1216,7 @@ namespace dravavio.Entity
             string query = "EXEC GetWorkHistoryByAppId " + aid;
 
             SqlConnection conn = new SqlConnection(connectionString);
-            SqlCommand cmd = new SqlCommand(query, conn) { CommandType = System.Data.CommandType.StoredProcedure }; ;
+            SqlCommand cmd = new SqlCommand(query, conn) { CommandType = System.Data.CommandType.StoredProcedure };
             // CommandText is reset to the bare procedure name, so the id appended above is never
             // sent as SQL. The id only reaches the procedure through @aid.
             cmd.CommandText = "GetWorkHistoryByAppId";

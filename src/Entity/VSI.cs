@@ -64,7 +64,7 @@ namespace dravavio.Entity
             {
                 // An existing row is updated, otherwise a new row is inserted. The check and the
                 // write are two separate round trips.
-                if (v.GetApplicantID())
+                if (v.IsIdInDatabase())
                 {
                     numRowsAffected = v.Update();
                 }
@@ -251,7 +251,7 @@ namespace dravavio.Entity
         /// ApplicantID is the unique identifier
         /// </summary>
         /// <returns>T/F if the row exists in the DB</returns>
-        private bool GetApplicantID()
+        private bool IsIdInDatabase()
         {
             bool exists = false;
 
