@@ -88,10 +88,8 @@ namespace dravavio {
             // DataControlRowType.Header gives the text "Header". Names are collected once per
             // header bind.
             if ( e.Row.RowType.ToString().Equals( "Header" ) ) {
-                string current;
                 foreach ( DataControlFieldHeaderCell cell in e.Row.Cells ) {
-                    current = cell.ContainingField.ToString();
-                    columnNames.Add( current );
+                    columnNames.Add( cell.ContainingField.ToString() );
                 }
             }
         }

@@ -144,10 +144,9 @@ namespace dravavio.Entity
             // it is -1 when the inserted row cannot be found again by its key.
             int ident = -1;
             string sql = "INSERT INTO ApplicantTranscript (applicantId, CoursesId, TermId, GradeId, DateModified) VALUES (";
-            int result;
             sql = sql + "@applicantId, @coursesId, @termId, ";
             sql += "@gradeId, GETDATE())";
-            result = ExecuteNonQuery(sql,
+            ExecuteNonQuery(sql,
                 CreateParameter("@applicantId", this.ApplicantId),
                 CreateParameter("@coursesId", this.CoursesId),
                 CreateParameter("@termId", this.TermId),
@@ -420,15 +419,15 @@ namespace dravavio.Entity
             int intYear;
             int.TryParse(year, out intYear);
             intYear--;
-            string shortYear = intYear.ToString();
+            string priorYear = intYear.ToString();
             string partTerm = termId.Substring(4,2);
             switch (partTerm)
             {
                 case "10":
-                    partTerm = "Summer " + shortYear;
+                    partTerm = "Summer " + priorYear;
                     break;
                 case "20":
-                    partTerm = "Fall " + shortYear;
+                    partTerm = "Fall " + priorYear;
                     break;
                 case "30":
                     partTerm = "Spring " + year;
@@ -476,9 +475,8 @@ namespace dravavio.Entity
         /// </summary>
         internal static void SaveSelneRenRecord(string applicant, string course, string term, string grade)
         {
-            string applicantId = applicant;
             ApplicantTranscript at = new ApplicantTranscript();
-            at.ApplicantId = applicantId;
+            at.ApplicantId = applicant;
             at.CoursesId = course;
             if (!string.IsNullOrWhiteSpace(term) && !string.IsNullOrWhiteSpace(grade))
             {
